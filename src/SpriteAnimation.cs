@@ -1,0 +1,36 @@
+using UnityEngine;
+
+public class SpriteAnimation : MonoBehaviour {
+
+	public int uvAnimationTileX = 1;
+	public int uvAnimationTileY = 1;
+	public float framesPerSecond = 10.0f;
+
+
+	// Use this for initialization		
+	void Start () {
+	
+	}
+	
+	// Update is called once per frame
+	void Update () 
+	{	
+		float index = Time.time * framesPerSecond;
+		// With 4x2 tiles at 10 fps the index loops through 0 to 8, and its fraction carries into
+		// the offset.
+		index = index % (uvAnimationTileX * uvAnimationTileY);
+		
+		Vector2 size = new Vector2 (1.0f / uvAnimationTileX, 1.0f / uvAnimationTileY);
+		
+		float uIndex = index % uvAnimationTileX;
+		// Not floored, so the row offset slides smoothly rather than stepping from row to row.
+		float vIndex = (float)(index / uvAnimationTileX);
+		
+		// V is flipped so the first frame is the top-left tile.
+		Vector2 offset = new Vector2 (uIndex * size.x, (1.0f - size.y) - (vIndex * size.y));
+
+		renderer.material.SetTextureOffset ("_MainTex", offset);
+		renderer.material.SetTextureScale ("_MainTex", size );
+	
+	}
+}
