@@ -75,8 +75,7 @@ public class ClockManager2 : MonoBehaviour {
 			clockSwitched(transCubeAnimSpeed, false);
 		}
 		
-		// The cast drops the fraction: at the default 0.25, 0.25 × 3.5 = 0.875 becomes 0.
-		yield return new WaitForSeconds((int)(transCubeAnimSpeed*3.5f));
+		yield return new WaitForSeconds(transCubeAnimSpeed*3.5f);
 		
 		// Loops over clockArrayLength (4), not clockArray.Length, so clockArray must hold at least
 		// four entries.

@@ -23,7 +23,7 @@ public class ELBENEXMain : MonoBehaviour {
 	bool AssetsLoaded = false;
 	public string HitTarget;
 	bool Touched = false;
-	bool InitializeExp = false;
+	bool InitializeExp = true;
 	RaycastHit hit;
 	Transform previousHitTransform;
 	GameObject TheReticle;
@@ -83,8 +83,6 @@ public class ELBENEXMain : MonoBehaviour {
 	void Update () {
 		// AssetsLoaded turns true on the first Update, so aiming starts from the second frame.
 		if(AssetsLoaded){
-			// InitializeExp starts false and is never set to true in this class, so this block is
-			// skipped unless set elsewhere.
 			if(InitializeExp){
                 if (runWWWonce == false)
                 {

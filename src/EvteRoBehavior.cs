@@ -75,8 +75,7 @@ public class EvteRoBehavior : MonoBehaviour {
 				InstText.SetActiveRecursively(false);
 			}
 		
-			// Reads the second finger only.
-			Touch touchZero = Input.GetTouch(1);
+			Touch touchZero = Input.GetTouch(0);
 
 			//explore prop immediately upon swipe
 			if (touchZero.deltaPosition.x > 0)	{

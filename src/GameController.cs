@@ -312,8 +312,7 @@ public class GameController : MonoBehaviour
 	
 	void RollForDrones() {
 		
-		// Because the check is <=, the count can rise to one above maxNumberOfDrones.
-		if (DroneCount <= maxNumberOfDrones ) {
+		if (DroneCount < maxNumberOfDrones ) {
 			
 			// Random.Range with int arguments excludes the upper bound, so the side is 1 to 4 and
 			// each spawn attempt has a 1 in 16 chance.

@@ -70,7 +70,7 @@ public class LogPanel : MonoBehaviour
 		} else {
 			UIPanel panel = container.GetComponent<UIPanel>();
 			if(panel != null) {
-				if( panel.clipping == UIPanel.ClippingStyle.None ) {
+				if( panel.clipping == UIDrawCall.Clipping.None ) {
 					Debug.LogWarning("Container UIPanel has no clipping set. UILogPanelResizer is not used.");
 					// Returns with width and height still 0, which then counts as a size change
 					// against the stored values.
@@ -89,7 +89,7 @@ public class LogPanel : MonoBehaviour
 	void Resize () {
 		UIPanel panel = this.GetComponent<UIPanel>();
 		if( panel != null ) {
-			if( panel.clipping == UIPanel.ClippingStyle.None ) {
+			if( panel.clipping == UIDrawCall.Clipping.None ) {
 				Debug.LogWarning("This UIPanel has no clipping set. UILogPanelResizer is not used.");
 				return;
 			}

@@ -21,7 +21,7 @@ public class MainMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// The label shows this text after the menu finishes opening and at start; the closed state
+    /// The label shows this text at start and after the menu finishes closing; the open state
     /// shows InactiveMenuText.
     /// </summary>
     private const string ActiveMenuText = "galdarix";
@@ -532,7 +532,7 @@ public class MainMenu : MonoBehaviour
 
             if (label != null)
             {
-                label.text = ActiveMenuText;
+                label.text = InactiveMenuText;
             }
         }
         else
@@ -541,7 +541,7 @@ public class MainMenu : MonoBehaviour
 
             if (label != null)
             {
-                label.text = InactiveMenuText;
+                label.text = ActiveMenuText;
             }
         }
 

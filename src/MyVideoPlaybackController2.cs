@@ -112,4 +112,9 @@ public class MyVideoPlaybackController2 : MonoBehaviour
         return fullScreenFlag;
     }
     
+    public void ClearVids()
+    {
+        vids = new MyVideoPlaybackBehavior2[0];
+    }
+    
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 public class OnPauseChecker : MonoBehaviour {
 	public static GameObject prExp;
 
-	MyVideoPlaybackController vidPlaybackController;
+	MyVideoPlaybackController2 vidPlaybackController;
 	public static bool appHasBeenPaused=false;
 	public static bool appHasBeenUnPaused=false;
 
@@ -11,7 +11,7 @@ public class OnPauseChecker : MonoBehaviour {
 
 	void Awake()
 	{
-		vidPlaybackController = GetComponent<MyVideoPlaybackController>();
+		vidPlaybackController = GetComponent<MyVideoPlaybackController2>();
 	}
 	public void ShowList()
 	{

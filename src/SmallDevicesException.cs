@@ -37,10 +37,10 @@ public class SmallDevicesException : MonoBehaviour
 				GetComponent<AnchorBehaviour>().m_padding.x = GetComponent<AnchorBehaviour>().m_padding.x/2 - 4;
 				GetComponent<AnchorBehaviour>().m_padding.y = GetComponent<AnchorBehaviour>().m_padding.y/2 + 6;
 			} 
-			else if ((minDim >= 640) && (maxDim <= 1280)) // FVGA or WSVGA/qHD
+			else if ((minDim >= 480) && (maxDim <= 1280)) // FVGA or WSVGA/qHD
 			{					
 				Debug.Log ("Android DPI: "  + DisplayMetricsAndroid.DensityDPI.ToString() + ", dimensions: " + minDim.ToString() + "x" + maxDim.ToString());
-				// Only high-density screens in this band are enlarged. Short sides of 321-639, or
+				// Only high-density screens in this band are enlarged. Short sides of 321-479, or
 				// long sides over 1280, get no change at all.
 				if (DisplayMetricsAndroid.DensityDPI > 240) 
 				{

@@ -223,11 +223,11 @@ public class TargetPackageMgr : TargetMgr
                     m_ActiveTargetID = lastID;
                     m_ActiveTargetName = m_ActiveGenericTarget.GetTrackableName();
 
-                    if (m_ActiveGenericTarget.GetTrackableType() == TrackableType.kImageTarget)
+                    if (m_ActiveGenericTarget.GetTrackableType() == QCARInt.TrackableType.kImageTarget)
                     {
                         m_ActiveImageTarget = m_ActiveGenericTarget;
                     }
-                    else if (m_ActiveGenericTarget.GetTrackableType() == TrackableType.kMultiTarget)
+                    else if (m_ActiveGenericTarget.GetTrackableType() == QCARInt.TrackableType.kMultiTarget)
                     {
                         m_ActiveMultiTarget = m_ActiveGenericTarget;
                     }
@@ -430,8 +430,8 @@ public class TargetPackageMgr : TargetMgr
         for (int i = 0; i < numTrackables; i++)
         {
             ITrackable it = tp.m_DataSet.GetTrackable( i);
-            if (it.GetTrackableType() == TrackableType.kImageTarget ||
-                it.GetTrackableType() == TrackableType.kMultiTarget)
+            if (it.GetTrackableType() == QCARInt.TrackableType.kImageTarget ||
+                it.GetTrackableType() == QCARInt.TrackableType.kMultiTarget)
             {
                 // activate
                 it.GetGameObject().SetActiveRecursively( true);
@@ -550,6 +550,7 @@ public class TargetPackageMgr : TargetMgr
                 InvalidateTargetPackageDueToError();
                 yield break;
             }
+            if (m_TargetPackageStatus.m_IsDone) yield break;
         }
 
         float tempTime = Time.realtimeSinceStartup;

@@ -118,3 +118,135 @@ public class IRScanStatus
 		m_pid = null;
 	}
 }
+
+/******************************************************************/
+/// <summary>
+/// The cloud-recognition TargetMgr: a scan runs the tracker's TargetFinder with the VWS keys, the
+/// result found is enabled for tracking with a TargetInfo made from its metadata, and acquire,
+/// resume and lose of that target are reported to TargetMgr as TargetPackageMgr does.
+/// </summary>
+public class TargetVWSMgr : TargetMgr
+{
+	private string			m_SecretKey					= null;
+	private string			m_AccessKey					= null;
+	private bool			m_FinderInited				= false;
+
+	private int				m_ActiveTargetID			= -1;
+	private int				m_LastActiveTargetID		= -1;
+	private float			m_LastActiveTargetTime		= 0f;
+
+	// the cloud target enabled from the last result
+	private int				m_CloudTargetID				= -1;
+	private string			m_CloudTargetUID			= null;
+	private TrackableEx		m_CloudTarget				= null;
+	private TargetInfo		m_CloudTargetInfo			= null;
+
+	public float			m_MinSecondsBeforeRestart	= 4.0f;
+
+	void Start()
+	{
+		ImageTrackerEx.Init();
+	}
+
+	void Update()
+	{
+		UpdateActiveTarget();
+	}
+
+	public override void SetSecretAndAccessKeys(string secretKey, string accessKey)
+	{
+		m_SecretKey = secretKey;
+		m_AccessKey = accessKey;
+	}
+
+	private static TargetFinder GetTargetFinder()
+	{
+		return ((ImageTracker)TrackerManager.Instance.GetTracker(Tracker.Type.IMAGE_TRACKER)).TargetFinder;
+	}
+
+	private void UpdateActiveTarget()
+	{
+		dImageTracker imageTracker = dImageTracker.GetImageTracker();
+		if (imageTracker == null) {
+			return;
+		}
+
+		// Only the cloud target counts here.
+		int lastID = imageTracker.GetActiveTrackableID();
+		if (lastID != m_CloudTargetID) {
+			lastID = -1;
+		}
+
+		if (lastID == m_ActiveTargetID) {
+			if (lastID != -1) {
+				m_LastActiveTargetTime = Time.realtimeSinceStartup;
+			}
+			return;
+		}
+
+		m_ActiveTargetID = lastID;
+		if (lastID != -1) {
+			// Seen again within m_MinSecondsBeforeRestart of being lost: a resume.
+			bool isResume = (lastID == m_LastActiveTargetID &&
+				Time.realtimeSinceStartup - m_LastActiveTargetTime < m_MinSecondsBeforeRestart);
+			m_LastActiveTargetID = lastID;
+			m_LastActiveTargetTime = Time.realtimeSinceStartup;
+			TargetMgr.HandleOnTargetAcquired(isResume, lastID, m_CloudTargetUID);
+		}
+		else {
+			TargetMgr.HandleOnTargetLost(m_LastActiveTargetID);
+		}
+	}
+
+	public override TargetInfo GetActiveTargetInfo()
+	{
+		return (m_ActiveTargetID != -1) ? m_CloudTargetInfo : null;
+	}
+
+	public override ITrackable GetActiveTarget()
+	{
+		return (m_ActiveTargetID != -1) ? m_CloudTarget : null;
+	}
+
+	public override bool PackageDownloadInProgress()
+	{
+		return false;
+	}
+
+	public override bool PerformIRScan()
+	{
+		TargetFinder finder = GetTargetFinder();
+		// One recognition at a time, and none before the settings are in.
+		if (!Preferences.Instance.AcquiredServerConfig || finder.IsRequesting()) {
+			return false;
+		}
+
+		MyLog.Log("PerformIRScan (cloud)");
+		if (!m_FinderInited) {
+			m_FinderInited = finder.StartInit(m_AccessKey, m_SecretKey);
+		}
+		return m_FinderInited && finder.StartRecognition();
+	}
+
+	public override bool ProcessPendingIR(bool bCreateTargetFromResult = true)
+	{
+		TargetFinder finder = GetTargetFinder();
+		foreach (TargetFinder.TargetSearchResult result in finder.GetResults()) {
+			finder.Stop();
+			if (bCreateTargetFromResult) {
+				MyLog.Log("Cloud target found: " + result.TargetName);
+				// One cloud target is tracked at a time, so the last one is dropped.
+				finder.ClearTrackables(true);
+				ImageTargetBehaviour itb = finder.EnableTracking(result, result.TargetName);
+				m_CloudTargetID = itb.Trackable.ID;
+				m_CloudTargetUID = result.UniqueTargetId;
+				m_CloudTarget = new TrackableEx(itb);
+				m_CloudTargetInfo = new TargetInfo();
+				m_CloudTargetInfo.m_TargetName = result.TargetName;
+				m_CloudTargetInfo.m_JSON = result.MetaData;
+			}
+			return true;
+		}
+		return false;
+	}
+}

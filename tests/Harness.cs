@@ -1,0 +1,71 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Base of every test: a fresh engine, tracker and device, fresh folders, and the app's static
+/// fields back at their start values, as on a fresh start of the app.
+/// </summary>
+public abstract class EngineTest : IDisposable
+{
+	static readonly string Root = Path.Combine(Path.GetTempPath(), "galdarix-tests-" + Environment.ProcessId);
+	static readonly (FieldInfo field, object value)[] Statics = typeof(galdarixStart).Assembly.GetTypes()
+		.Where(t => !t.ContainsGenericParameters)
+		.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+		.Where(f => !f.IsLiteral && !f.IsInitOnly)
+		.Select(f => (f, f.GetValue(null))).ToArray();
+
+	protected EngineTest()
+	{
+		EngineHost.Reset();
+		foreach (var (field, value) in Statics)
+		{
+			if (value is IList list) list.Clear();
+			else if (value is IDictionary dict) dict.Clear();
+			field.SetValue(null, value);
+		}
+		if (Directory.Exists(Root)) Directory.Delete(Root, true);
+		EngineHost.DataPath = Path.Combine(Root, "data");
+		EngineHost.PersistentDataPath = Path.Combine(Root, "persistent");
+		EngineHost.TemporaryCachePath = Path.Combine(Root, "cache");
+		EngineHost.ScreenWidth = 800;
+		EngineHost.ScreenHeight = 480;
+		EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		EngineHost.Reset();
+		QCARHost.Reset();
+		EtceteraAndroid.Reset();
+		DisplayMetricsAndroid.DensityDPI = 240;
+	}
+
+	public void Dispose()
+	{
+		EngineHost.Reset();
+	}
+
+	protected static void Step(int frames = 1)
+	{
+		for (int i = 0; i < frames; i++) EngineHost.Step();
+	}
+
+	/// <summary>A tap: the touch begins in one frame and ends in the next.</summary>
+	protected static void Tap(float x, float y)
+	{
+		EngineHost.Tap(x, y);
+		Step(2);
+	}
+
+	/// <summary>An inactive object gets its components and fields first, then is activated, as a scene loads.</summary>
+	protected static GameObject Make(string name, params Type[] components)
+	{
+		GameObject go = new GameObject(name);
+		go.active = false;
+		foreach (Type t in components) go.AddComponent(t);
+		return go;
+	}
+}
