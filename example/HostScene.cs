@@ -6,17 +6,17 @@ using UnityEngine;
 public static class HostScene
 {
 	// The overlay scenes that galdarixStart loads additively.
-	public const string MainMenuScene = "MainMenu", LogPanelScene = "LogPanel";
+	public const string MainMenuOverlay = "MainMenu", LogPanelOverlay = "LogPanel";
 
 	public static void Build()
 	{
-		EngineHost.RegisterScene(MainMenuScene, BuildMainMenu);
-		EngineHost.RegisterScene(LogPanelScene, BuildLogPanel);
+		EngineHost.RegisterScene(MainMenuOverlay, BuildMainMenu);
+		EngineHost.RegisterScene(LogPanelOverlay, BuildLogPanel);
 
 		GameObject cam = Root("ARCamera", typeof(Camera), typeof(QCARBehaviour), typeof(UICamera));
 		cam.tag = "MainCamera";
 		GameObject start = Root("galdarixStart", typeof(galdarixStart));
-		start.GetComponent<galdarixStart>().m_SceneOverlays = new string[] { MainMenuScene, LogPanelScene };
+		start.GetComponent<galdarixStart>().m_SceneOverlays = new string[] { MainMenuOverlay, LogPanelOverlay };
 		GameObject sparks = Root("SparkMgr", typeof(SparkMgr));
 		sparks.GetComponent<SparkMgr>().m_SparkVisualPrefabName = "Prefabs/DefaultSparkVisual";
 		GameObject ar = Root("ARExperienceMgr", typeof(ARExperienceMgr));
@@ -75,27 +75,30 @@ public static class HostScene
 		return lo;
 	}
 
-	// The menu's UI camera sits far behind the AR camera and looks away from the AR world; the menu
-	// column stands at x = 0 at 10 units from it, to the right of the screen centre.
+	// The menu's UI camera sits far behind the AR camera and looks away from the AR world; at 10 units
+	// it shows 48 px a unit. Button0 shows at (640, 96); the open menu's buttons at x 640, y 168, 228, 288, 348.
 	public static void BuildMainMenu()
 	{
 		GameObject root = Root("MainMenu");
 		GameObject cam = Child(root, "Camera", typeof(Camera), typeof(UICamera));
+		cam.camera.fieldOfView = 53.13f;
 		cam.transform.position = new Vector3(5f, 0f, -990f);
 		cam.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
 		GameObject panel = Child(root, "Panel");
-		Vector3 at = new Vector3(0f, -3f, -1000f);
+		// The buttons fold in just behind Button0, so a tap there reaches Button0 first.
+		Vector3 at = new Vector3(0f, -3f, -1000f), behind = new Vector3(0f, -3f, -1000.05f);
 
 		GameObject open = Child(panel, "Button0 (button_open_menu)", typeof(BoxCollider), typeof(UISprite),
 			typeof(UIButtonScale), typeof(UIButtonOffset), typeof(UIButtonSound));
 		open.transform.position = at;
+		open.GetComponent<BoxCollider>().size = new Vector3(1f, 1f, 0.02f);
 		MainMenu menu = open.AddComponent<MainMenu>();
 		menu.label = Child(open, "Label", typeof(UILabel)).GetComponent<UILabel>();
 		menu.busySprite = Child(open, "BusySprite", typeof(UISprite));
 		menu.busyRotationSpeed = 180f;
 		menu.animationDuration = 0.5f;
 		menu.offsetY = 1.5f;
-		menu.stepy = 1.2f;
+		menu.stepy = 1.25f;
 		menu.m_hideButtonTorch = false;
 		menu.ParentObjectsToRotate = new List<GameObject>();
 		menu.buttons = new List<GameObject>();
@@ -103,7 +106,8 @@ public static class HostScene
 		foreach (string name in names) {
 			GameObject b = Child(panel, name, typeof(BoxCollider), typeof(UISprite), typeof(UIButtonScale),
 				typeof(UIButtonOffset), typeof(UIButtonSound), typeof(SendBtnClickMsg), typeof(TweenPosition), typeof(TweenRotation));
-			b.transform.position = at;
+			b.transform.position = behind;
+			b.GetComponent<BoxCollider>().size = new Vector3(1f, 1f, 0.02f);
 			foreach (UITweener tw in b.GetComponents<UITweener>())
 				tw.enabled = false;
 			open.AddComponent<UIButtonTween>().tweenTarget = b;

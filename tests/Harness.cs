@@ -60,6 +60,31 @@ public abstract class EngineTest : IDisposable
 		Step(2);
 	}
 
+	/// <summary>The sample content that the content server stand-in serves (stubs/content).</summary>
+	protected static readonly string ContentFolder = FindContent();
+
+	static string FindContent()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "stubs", "content"))) dir = Path.GetDirectoryName(dir);
+		return Path.Combine(dir, "stubs", "content");
+	}
+
+	static ContentServer s_Server;
+
+	/// <summary>Starts the content server stand-in once, on a free port, and points the settings at it.</summary>
+	protected static ContentServer UseServer()
+	{
+		if (s_Server == null)
+		{
+			s_Server = new ContentServer();
+			s_Server.Start(ContentFolder);
+		}
+		Preferences.Instance.fileServerUrl = s_Server.BaseUrl + "api/";
+		Preferences.Instance.targetMetaDataUrl = s_Server.BaseUrl;
+		return s_Server;
+	}
+
 	/// <summary>An inactive object gets its components and fields first, then is activated, as a scene loads.</summary>
 	protected static GameObject Make(string name, params Type[] components)
 	{

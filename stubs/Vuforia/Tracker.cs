@@ -208,7 +208,8 @@ public class StateManager
 		}
 	}
 
-	// Centre on the camera's forward axis, facing it (local +Y to the camera, +Z up the screen), at the distance where its width fills the screen's width.
+	// The seen target is the world centre, as the tracker's first-target mode keeps it: the camera is moved to look at it
+	// along its local -Y (+Z up the screen), from the distance where its width fills the screen's width.
 	static void Pose(TrackableBehaviour b)
 	{
 		Camera cam = Camera.main;
@@ -220,9 +221,10 @@ public class StateManager
 		if (cos >= 1f)
 			return;
 		Transform t = b.transform, ct = cam.transform;
-		t.position = ct.position + c * (b.m_Size.x / 2f * cos / (float)Math.Sqrt(1f - cos * cos));
-		t.rotation = ct.rotation;
-		t.Rotate(-90f, 0f, 0f, Space.Self);
+		t.position = Vector3.zero;
+		t.rotation = Quaternion.identity;
+		ct.rotation = Quaternion.Euler(90f, 0f, 0f);
+		ct.position = ct.rotation * new Vector3(0f, 0f, -b.m_Size.x / 2f * cos / (float)Math.Sqrt(1f - cos * cos));
 	}
 
 	static Vector3 Direction(Ray ray)
