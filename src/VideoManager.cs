@@ -94,7 +94,7 @@ public class VideoManager : MonoBehaviour {
 	private float offsetTime;
 
 	// true if tapped off screen
-	private bool tappedOutside = true;
+	private bool tappedOutside = false;
 
 	// the video has been tapped
 	private bool tappedVideo = false;

@@ -36,6 +36,7 @@ public abstract class EngineTest : IDisposable
 		EngineHost.TemporaryCachePath = Path.Combine(Root, "cache");
 		EngineHost.ScreenWidth = 800;
 		EngineHost.ScreenHeight = 480;
+		EngineHost.Platform = RuntimePlatform.Android;
 		EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		EngineHost.Reset();
 		QCARHost.Reset();

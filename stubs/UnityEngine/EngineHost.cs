@@ -64,11 +64,8 @@ namespace UnityEngine
 			s_Frame++;
 			s_Delta = deltaTime;
 			s_Time += deltaTime;
-			if (s_TapQueue.Count > 0) { Touches.Clear(); Touches.Add(s_TapQueue.Dequeue()); s_ClearTouches = true; }
-			else if (s_ClearTouches) { Touches.Clear(); s_ClearTouches = false; }
+			if (s_TapQueue.Count > 0) { Touches.Clear(); Touches.Add(s_TapQueue.Dequeue()); s_ClearTouches = s_TapQueue.Count == 0; }
 			s_KeysPrev = s_KeysNow; s_KeysNow = new HashSet<KeyCode>(Keys);
-
-			Physics.CheckTriggers();
 
 			List<Component> live = Live();
 			foreach (Component c in live)
@@ -77,12 +74,14 @@ namespace UnityEngine
 					c.m_Started = true;
 					if (Call(c, "Start", null, false) is IEnumerator e) ((MonoBehaviour)c).StartCoroutine(e);
 				}
+			Physics.CheckTriggers();
 			foreach (Component c in live) if (c.m_Live && c.m_Started) Call(c, "Update", null, false);
 			ResumeCoroutines(false);
 			foreach (Component c in Live()) if (c.m_Live && c.m_Started) Call(c, "LateUpdate", null, false);
 			ResumeCoroutines(true);
 			foreach (Component c in Live()) if (c.m_Live && c.m_Started) Call(c, "OnGUI", null, false);
 			FlushDestroy();
+			if (s_ClearTouches) { Touches.Clear(); s_ClearTouches = false; }
 		}
 
 		static List<Component> Live()

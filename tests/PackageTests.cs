@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using QCARInt;
+using UnityEngine;
+using Xunit;
+
+public class PackageTests : EngineTest, IDisposable
+{
+	readonly List<string> m_Events = new List<string>();
+	ContentServer m_Own;
+	string m_OwnDir;
+
+	public new void Dispose()
+	{
+		if (m_Own != null) m_Own.Stop();
+		if (m_OwnDir != null) Directory.Delete(m_OwnDir, true);
+		base.Dispose();
+	}
+
+	static bool StepUntil(Func<bool> done, int max = 3000)
+	{
+		for (int i = 0; i < max && !done(); i++) { Step(); Thread.Sleep(1); }
+		return done();
+	}
+
+	static bool Active() => dImageTracker.GetImageTracker() != null && dImageTracker.GetImageTracker().GetActiveDataSet() != null
+		&& !TargetMgr.GetInstance().PackageDownloadInProgress();
+
+	static int Downloads(string tid) => EngineHost.LogLines.Count(l => l == "Package will be downloaded: " + tid);
+
+	// The app's scene with the start package "demo" active; the target events are recorded.
+	TargetMgr Launch(bool scanning = false, bool packages = true)
+	{
+		if (m_Own == null) UseServer();
+		else
+		{
+			Preferences.Instance.fileServerUrl = m_Own.BaseUrl + "api/";
+			Preferences.Instance.targetMetaDataUrl = m_Own.BaseUrl;
+		}
+		Preferences.Instance.performIrScanning = scanning;
+		// With scanning on, SparkMgr picks the cloud manager unless a package manager already exists.
+		if (scanning && packages)
+			TargetMgr.CreateInstance(new GameObject("Targets"), false, null, null);
+		HostScene.Build();
+		Step();
+		TargetMgr.m_OnTargetAcquired += (resume, id, tid) => m_Events.Add((resume ? "resume " : "new ") + tid);
+		TargetMgr.m_OnTargetLost += id => m_Events.Add("lost");
+		if (packages)
+			Assert.True(StepUntil(Active));
+		return TargetMgr.GetInstance();
+	}
+
+	void See(string name)
+	{
+		QCARHost.See(name);
+		Step();
+	}
+
+	void Lose()
+	{
+		QCARHost.Lose();
+		Step();
+	}
+
+	// job 3: target tracking and packages
+	[Fact]
+	public void SeeingATargetRaisesAcquiredAndFetchesItsPage()
+	{
+		TargetMgr mgr = Launch();
+		See("page1");
+		Assert.Equal(new[] { "new demo" }, m_Events);
+		Assert.Equal("page1", mgr.GetActiveTarget().GetTrackableName());
+		Assert.True(StepUntil(() => mgr.GetActiveTargetInfo() != null));
+		TargetInfo info = mgr.GetActiveTargetInfo();
+		Assert.Equal("page1", info.m_TargetName);
+		Assert.Equal(1700000000, info.m_utime);
+		Assert.Contains("\"title\":\"Demo page 1\"", info.m_JSON);
+		Lose();
+		Assert.Equal(new[] { "new demo", "lost" }, m_Events);
+		Assert.Null(mgr.GetActiveTargetInfo());
+		Assert.Null(mgr.GetActiveTarget());
+	}
+
+	[Fact]
+	public void OnlyTheSameTargetSeenAgainWithinFourSecondsIsAResume()
+	{
+		Launch();
+		See("page1");
+		Lose();
+		Step(110);
+		See("page1");
+		Lose();
+		Step(121);
+		See("page1");
+		Lose();
+		See("page2");
+		Assert.Equal(new[] { "new demo", "lost", "resume demo", "lost", "new demo", "lost", "new demo" }, m_Events);
+	}
+
+	[Fact]
+	public void PushLoadsAPackageOnTopAndPopReturnsToTheOneBelow()
+	{
+		TargetPackageMgr mgr = (TargetPackageMgr)Launch();
+		mgr.m_MinSecondsBeforeRestart = 1000f;
+		See("page1");
+		Lose();
+		Assert.False(mgr.CanPopTargetPackage());
+		Assert.False(mgr.PushTargetPackage("demo"));
+		Assert.True(mgr.PushTargetPackage("demo2"));
+		Assert.False(mgr.PushTargetPackage("demo3"));
+		Assert.True(StepUntil(Active));
+		Assert.Equal("demo2", Preferences.Instance.tid);
+		See("page1");
+		See("poster");
+		Assert.True(mgr.CanPopTargetPackage());
+		Lose();
+		mgr.PopTargetPackage();
+		Assert.Equal("demo", Preferences.Instance.tid);
+		Assert.False(mgr.CanPopTargetPackage());
+		See("page1");
+		Assert.Equal(new[] { "new demo", "lost", "new demo2", "lost", "new demo" }, m_Events);
+	}
+
+	[Fact]
+	public void ResumeAndRefreshDownloadOnlyWhenForcedAndHardResetStartsOver()
+	{
+		TargetPackageMgr mgr = (TargetPackageMgr)Launch();
+		EngineHost.Pause(true);
+		EngineHost.Pause(false);
+		Assert.True(StepUntil(() => EngineHost.LogLines.Any(l => l.StartsWith("_RefreshTargetPackage(): Current in-memory version is already up to date"))));
+		Assert.True(mgr.RefreshTargetPackage(true));
+		Assert.True(StepUntil(() => Downloads("demo") == 2 && Active()));
+		string pkg = Path.Combine(TargetMgr.GetPackagesFolder(), "pkg_demo");
+		Assert.True(mgr.HardReset());
+		Assert.False(File.Exists(Path.Combine(pkg, "demo.xml")));
+		Assert.Null(dImageTracker.GetImageTracker().GetActiveDataSet());
+		Assert.True(StepUntil(() => Downloads("demo") == 3 && Active()));
+		See("page1");
+		Assert.Equal("new demo", m_Events.Last());
+	}
+
+	[Fact]
+	public void SwitchingToAnUnknownTidKeepsThePackageAndAKnownOneReplacesTheStack()
+	{
+		TargetPackageMgr mgr = (TargetPackageMgr)Launch();
+		mgr.SwitchToNewTID("nosuch");
+		Assert.True(StepUntil(() => EngineHost.LogLines.Contains("SwitchToNewTID(): error with json")));
+		Assert.Equal("demo", Preferences.Instance.tid);
+		Assert.True(Active());
+		mgr.PushTargetPackage("demo2");
+		Assert.True(StepUntil(Active));
+		mgr.SwitchToNewTID("demo");
+		Assert.Equal("demo", Preferences.Instance.tid);
+		Assert.True(StepUntil(Active));
+		Assert.False(mgr.CanPopTargetPackage());
+		Assert.Equal(1, Downloads("demo"));
+		See("page1");
+		Assert.Equal(new[] { "new demo" }, m_Events);
+	}
+
+	// job 4: image-recognition scan
+	[Fact]
+	public void AScannedPosterSwitchesToItsPackage()
+	{
+		TargetMgr mgr = Launch(true);
+		QCARHost.CameraImage = new Image(64, 48, File.ReadAllBytes(Path.Combine(ContentFolder, "ir", "poster.raw")));
+		Tap(400, 240);
+		Assert.True(StepUntil(() => Preferences.Instance.tid == "demo2" && Active()));
+		See("poster");
+		Assert.Equal(new[] { "new demo2" }, m_Events);
+		Assert.True(StepUntil(() => mgr.GetActiveTargetInfo() != null));
+		Assert.Contains("Demo poster", mgr.GetActiveTargetInfo().m_JSON);
+	}
+
+	[Fact]
+	public void AScanWithoutAFrameOrWithoutAMatchKeepsThePackage()
+	{
+		Launch(true);
+		Tap(400, 240);
+		Assert.True(StepUntil(() => EngineHost.LogLines.Contains("IRScan error: Unable to acquire camera image")));
+		QCARHost.CameraImage = new Image(64, 48, new byte[64 * 48]);
+		Tap(400, 240);
+		Assert.True(StepUntil(() => EngineHost.LogLines.Contains("IRScan error: no match")));
+		Assert.Equal("demo", Preferences.Instance.tid);
+		Assert.Equal(1, Downloads("demo"));
+	}
+
+	[Fact]
+	public void ScanFramesAreScaledTo320OnTheLongSide()
+	{
+		m_OwnDir = Path.Combine(Path.GetTempPath(), "galdarix-pkg-" + Guid.NewGuid().ToString("N"));
+		foreach (string f in Directory.GetFiles(ContentFolder, "*", SearchOption.AllDirectories))
+		{
+			string to = Path.Combine(m_OwnDir, Path.GetRelativePath(ContentFolder, f));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+		// Each 2x2 tile of a frame is one grey, so its half-size image is the same whatever the filter.
+		byte[] Frame(int w, int h, int s, int div) => Enumerable.Range(0, w * h).Select(i => (byte)((i % w / div + s * (i / w / div)) % 251)).ToArray();
+		File.WriteAllBytes(Path.Combine(m_OwnDir, "ir", "wide.raw"), Frame(320, 240, 3, 1));
+		File.WriteAllText(Path.Combine(m_OwnDir, "ir", "wide.json"), "{\"tid\":\"demo2\",\"pid\":\"poster\",\"error\":0}");
+		File.WriteAllBytes(Path.Combine(m_OwnDir, "ir", "tall.raw"), Frame(240, 320, 7, 1));
+		File.WriteAllText(Path.Combine(m_OwnDir, "ir", "tall.json"), "{\"tid\":\"demo\",\"pid\":\"page1\",\"error\":0}");
+		m_Own = new ContentServer();
+		m_Own.Start(m_OwnDir);
+		Launch(true);
+		QCARHost.CameraImage = new Image(640, 480, Frame(640, 480, 3, 2));
+		Tap(400, 240);
+		Assert.True(StepUntil(() => Preferences.Instance.tid == "demo2" && Active()));
+		QCARHost.CameraImage = new Image(480, 640, Frame(480, 640, 7, 2));
+		Tap(400, 240);
+		Assert.True(StepUntil(() => Preferences.Instance.tid == "demo" && Active()));
+	}
+
+	[Fact]
+	public void ResizeTakesTheFirstPixelOfEachTileWhenShrinkingByWholeFactors()
+	{
+		byte[] img = Enumerable.Range(0, 1280 * 960).Select(i => (byte)(i * 7 % 251)).ToArray();
+		byte[] Expected(int w, int step) => Enumerable.Range(0, w * (w * 3 / 4)).Select(i => img[(i / w) * step * 1280 + (i % w) * step]).ToArray();
+		Assert.Equal(Expected(640, 2), new Resize(img, 1280, 960, 640, 480).get_result());
+		Assert.Equal(Expected(320, 4), new Resize(img, 1280, 960, 320, 240).get_result());
+		Assert.Equal(img, new Resize(img, 1280, 960, 1280, 960).get_result());
+		Resize r = new Resize(new byte[1], 1, 1, 1, 1);
+		Assert.Equal(new[] { 160, 160, 1, 0 }, new[] { r.calc_gcd(640, 480), r.calc_gcd(480, 640), r.calc_gcd(7, 5), r.calc_gcd(0, 5) });
+	}
+
+	// job 5: cloud recognition mode
+	[Fact]
+	public void ACloudScanTracksTheFoundTargetWithSparksFromItsMetadata()
+	{
+		TargetMgr mgr = Launch(true, false);
+		Assert.IsType<TargetVWSMgr>(mgr);
+		QCARHost.AddCloudTarget("cover", "{\"name\":\"cover\",\"title\":\"Cover\",\"json_data\":[{\"name\":\"Cover link\",\"spark_x_p\":50,\"spark_y_p\":50,"
+			+ "\"content\":{\"type\":\"link\",\"url\":\"https://example.com/cover\"}}]}", 200f);
+		See("cover");
+		Assert.Empty(m_Events);
+		Tap(10, 10);
+		Assert.True(StepUntil(() => mgr.GetActiveTargetInfo() != null));
+		Assert.Equal("cover", mgr.GetActiveTarget().GetTrackableName());
+		Assert.Equal(1, m_Events.Count);
+		Assert.StartsWith("new ", m_Events[0]);
+		Assert.True(StepUntil(() => GameObject.Find("SparkMgrBaseObj") != null && GameObject.Find("SparkMgrBaseObj").transform.childCount == 1));
+		Step(30);
+		Tap(400, 240);
+		Assert.True(StepUntil(() => EtceteraAndroid.WebViewUrl != null, 10));
+		Assert.Equal("https://example.com/cover", EtceteraAndroid.WebViewUrl);
+		Lose();
+		Assert.Equal("lost", m_Events.Last());
+	}
+}
