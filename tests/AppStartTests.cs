@@ -1,40 +1,15 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
 using QCARInt;
 using UnityEngine;
 using Xunit;
 
-public class AppStartTests : EngineTest, IDisposable
+public class AppStartTests : EngineTest
 {
-	readonly (FieldInfo f, object v)[] m_Statics;
-	ContentServer m_Own;
 	string m_OwnDir;
-
-	public AppStartTests()
-	{
-		m_Statics = typeof(galdarixStart).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
-			.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			.Where(f => !f.IsLiteral && !f.IsInitOnly).Select(f => (f, f.GetValue(null))).ToArray();
-	}
-
-	public new void Dispose()
-	{
-		if (m_Own != null) m_Own.Stop();
-		if (m_OwnDir != null) Directory.Delete(m_OwnDir, true);
-		base.Dispose();
-	}
-
-	static bool StepUntil(Func<bool> done, int max = 3000)
-	{
-		for (int i = 0; i < max && !done(); i++) { Step(); Thread.Sleep(1); }
-		return done();
-	}
 
 	static bool Active() => dImageTracker.GetImageTracker() != null && dImageTracker.GetImageTracker().GetActiveDataSet() != null
 		&& !TargetMgr.GetInstance().PackageDownloadInProgress();
@@ -43,43 +18,10 @@ public class AppStartTests : EngineTest, IDisposable
 
 	static string CachedXml => Path.Combine(TargetMgr.GetPackagesFolder(), "pkg_demo", "demo.xml");
 
-	// The app closes and starts again: objects gone, the app's statics back at their start values, files and prefs kept.
-	void Restart()
-	{
-		EngineHost.Reset();
-		QCARHost.Reset();
-		EtceteraAndroid.Reset();
-		foreach (var (f, v) in m_Statics)
-		{
-			if (v is IList l) l.Clear();
-			else if (v is IDictionary d) d.Clear();
-			f.SetValue(null, v);
-		}
-	}
-
 	void Launch()
 	{
-		if (m_Own == null) UseServer();
-		else
-		{
-			Preferences.Instance.fileServerUrl = m_Own.BaseUrl + "api/";
-			Preferences.Instance.targetMetaDataUrl = m_Own.BaseUrl;
-		}
+		UseServer();
 		HostScene.Build();
-	}
-
-	// A server of its own over a copy of the content whose "demo" files all carry the time t.
-	void OwnServer()
-	{
-		m_OwnDir = Path.Combine(Path.GetTempPath(), "galdarix-appstart-" + Guid.NewGuid().ToString("N"));
-		foreach (string f in Directory.GetFiles(ContentFolder, "*", SearchOption.AllDirectories))
-		{
-			string to = Path.Combine(m_OwnDir, Path.GetRelativePath(ContentFolder, f));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
-		}
-		m_Own = new ContentServer();
-		m_Own.Start(m_OwnDir);
 	}
 
 	void SetServerTime(DateTime t)
@@ -147,7 +89,7 @@ public class AppStartTests : EngineTest, IDisposable
 	[Fact]
 	public void TheCachedPackageIsKeptWithinTwoSecondsOfTheServerTimeAcrossRestarts()
 	{
-		OwnServer();
+		m_OwnDir = OwnServer();
 		DateTime t = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 		ulong t0 = (ulong)(t - DateTime.UnixEpoch).TotalSeconds;
 		SetServerTime(t);

@@ -2,18 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
 public class AppUiTests : EngineTest
 {
-	static bool StepUntil(Func<bool> done, int max = 3000)
-	{
-		for (int i = 0; i < max && !done(); i++) { Step(); Thread.Sleep(1); }
-		return done();
-	}
-
 	// The app's scene on a later run, so its overlays (main menu, log panel) load at start.
 	static void App()
 	{

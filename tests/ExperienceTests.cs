@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -248,7 +246,7 @@ public class ExperienceTests : EngineTest
 		m.HitTarget = "HitTarget";
 		m.Players = new GameObject[5];
 		go.active = true;
-		for (var sw = Stopwatch.StartNew(); m.urls == null && sw.ElapsedMilliseconds < wait; Thread.Sleep(1)) Step();
+		StepUntil(() => m.urls != null, wait);
 		Step(5);
 		return m;
 	}

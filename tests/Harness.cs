@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -23,13 +24,7 @@ public abstract class EngineTest : IDisposable
 
 	protected EngineTest()
 	{
-		EngineHost.Reset();
-		foreach (var (field, value) in Statics)
-		{
-			if (value is IList list) list.Clear();
-			else if (value is IDictionary dict) dict.Clear();
-			field.SetValue(null, value);
-		}
+		Restart();
 		if (Directory.Exists(Root)) Directory.Delete(Root, true);
 		EngineHost.DataPath = Path.Combine(Root, "data");
 		EngineHost.PersistentDataPath = Path.Combine(Root, "persistent");
@@ -39,19 +34,40 @@ public abstract class EngineTest : IDisposable
 		EngineHost.Platform = RuntimePlatform.Android;
 		EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		EngineHost.Reset();
-		QCARHost.Reset();
-		EtceteraAndroid.Reset();
 		DisplayMetricsAndroid.DensityDPI = 240;
 	}
 
 	public void Dispose()
 	{
+		if (s_Own != null) s_Own.Stop();
+		s_Own = null;
 		EngineHost.Reset();
+	}
+
+	/// <summary>The app closes and starts again: objects gone, the app's statics back at their start values, files and prefs kept.</summary>
+	protected static void Restart()
+	{
+		EngineHost.Reset();
+		foreach (var (field, value) in Statics)
+		{
+			if (value is IList list) list.Clear();
+			else if (value is IDictionary dict) dict.Clear();
+			field.SetValue(null, value);
+		}
+		QCARHost.Reset();
+		EtceteraAndroid.Reset();
 	}
 
 	protected static void Step(int frames = 1)
 	{
 		for (int i = 0; i < frames; i++) EngineHost.Step();
+	}
+
+	/// <summary>Steps frames until done holds (replies arrive on other threads), at most max frames.</summary>
+	protected static bool StepUntil(Func<bool> done, int max = 3000)
+	{
+		for (int i = 0; i < max && !done(); i++) { Step(); Thread.Sleep(1); }
+		return done();
 	}
 
 	/// <summary>A tap: the touch begins in one frame and ends in the next.</summary>
@@ -71,19 +87,38 @@ public abstract class EngineTest : IDisposable
 		return Path.Combine(dir, "stubs", "content");
 	}
 
-	static ContentServer s_Server;
+	static ContentServer s_Server, s_Own;
 
-	/// <summary>Starts the content server stand-in once, on a free port, and points the settings at it.</summary>
-	protected static ContentServer UseServer()
+	/// <summary>Points the settings at this test's own server if it has one, else at the shared one, started once on a free port.</summary>
+	protected static void UseServer()
 	{
 		if (s_Server == null)
 		{
 			s_Server = new ContentServer();
 			s_Server.Start(ContentFolder);
 		}
-		Preferences.Instance.fileServerUrl = s_Server.BaseUrl + "api/";
-		Preferences.Instance.targetMetaDataUrl = s_Server.BaseUrl;
-		return s_Server;
+		ContentServer server = s_Own ?? s_Server;
+		Preferences.Instance.fileServerUrl = server.BaseUrl + "api/";
+		Preferences.Instance.targetMetaDataUrl = server.BaseUrl;
+	}
+
+	/// <summary>A server of this test's own over a copy of the sample content that the test may change; gives the copy's folder.</summary>
+	protected static string OwnServer()
+	{
+		string dir = Path.Combine(Root, "content");
+		if (s_Own == null)
+		{
+			foreach (string f in Directory.GetFiles(ContentFolder, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(dir, Path.GetRelativePath(ContentFolder, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to, true);
+			}
+			s_Own = new ContentServer();
+			s_Own.Start(dir);
+		}
+		UseServer();
+		return dir;
 	}
 
 	/// <summary>An inactive object gets its components and fields first, then is activated, as a scene loads.</summary>

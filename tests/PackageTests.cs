@@ -2,30 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using QCARInt;
 using UnityEngine;
 using Xunit;
 
-public class PackageTests : EngineTest, IDisposable
+public class PackageTests : EngineTest
 {
 	readonly List<string> m_Events = new List<string>();
-	ContentServer m_Own;
-	string m_OwnDir;
-
-	public new void Dispose()
-	{
-		if (m_Own != null) m_Own.Stop();
-		if (m_OwnDir != null) Directory.Delete(m_OwnDir, true);
-		base.Dispose();
-	}
-
-	static bool StepUntil(Func<bool> done, int max = 3000)
-	{
-		for (int i = 0; i < max && !done(); i++) { Step(); Thread.Sleep(1); }
-		return done();
-	}
-
 	static bool Active() => dImageTracker.GetImageTracker() != null && dImageTracker.GetImageTracker().GetActiveDataSet() != null
 		&& !TargetMgr.GetInstance().PackageDownloadInProgress();
 
@@ -34,12 +17,7 @@ public class PackageTests : EngineTest, IDisposable
 	// The app's scene with the start package "demo" active; the target events are recorded.
 	TargetMgr Launch(bool scanning = false, bool packages = true)
 	{
-		if (m_Own == null) UseServer();
-		else
-		{
-			Preferences.Instance.fileServerUrl = m_Own.BaseUrl + "api/";
-			Preferences.Instance.targetMetaDataUrl = m_Own.BaseUrl;
-		}
+		UseServer();
 		Preferences.Instance.performIrScanning = scanning;
 		// With scanning on, SparkMgr picks the cloud manager unless a package manager already exists.
 		if (scanning && packages)
@@ -191,21 +169,13 @@ public class PackageTests : EngineTest, IDisposable
 	[Fact]
 	public void ScanFramesAreScaledTo320OnTheLongSide()
 	{
-		m_OwnDir = Path.Combine(Path.GetTempPath(), "galdarix-pkg-" + Guid.NewGuid().ToString("N"));
-		foreach (string f in Directory.GetFiles(ContentFolder, "*", SearchOption.AllDirectories))
-		{
-			string to = Path.Combine(m_OwnDir, Path.GetRelativePath(ContentFolder, f));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
-		}
+		string own = OwnServer();
 		// Each 2x2 tile of a frame is one grey, so its half-size image is the same whatever the filter.
 		byte[] Frame(int w, int h, int s, int div) => Enumerable.Range(0, w * h).Select(i => (byte)((i % w / div + s * (i / w / div)) % 251)).ToArray();
-		File.WriteAllBytes(Path.Combine(m_OwnDir, "ir", "wide.raw"), Frame(320, 240, 3, 1));
-		File.WriteAllText(Path.Combine(m_OwnDir, "ir", "wide.json"), "{\"tid\":\"demo2\",\"pid\":\"poster\",\"error\":0}");
-		File.WriteAllBytes(Path.Combine(m_OwnDir, "ir", "tall.raw"), Frame(240, 320, 7, 1));
-		File.WriteAllText(Path.Combine(m_OwnDir, "ir", "tall.json"), "{\"tid\":\"demo\",\"pid\":\"page1\",\"error\":0}");
-		m_Own = new ContentServer();
-		m_Own.Start(m_OwnDir);
+		File.WriteAllBytes(Path.Combine(own, "ir", "wide.raw"), Frame(320, 240, 3, 1));
+		File.WriteAllText(Path.Combine(own, "ir", "wide.json"), "{\"tid\":\"demo2\",\"pid\":\"poster\",\"error\":0}");
+		File.WriteAllBytes(Path.Combine(own, "ir", "tall.raw"), Frame(240, 320, 7, 1));
+		File.WriteAllText(Path.Combine(own, "ir", "tall.json"), "{\"tid\":\"demo\",\"pid\":\"page1\",\"error\":0}");
 		Launch(true);
 		QCARHost.CameraImage = new Image(640, 480, Frame(640, 480, 3, 2));
 		Tap(400, 240);

@@ -1,44 +1,23 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 using State = VideoPlayerHelper.MediaState;
 
 public class SparkTests : EngineTest
 {
-	static readonly string Own = Path.Combine(Path.GetTempPath(), "galdarix-sparks-" + Environment.ProcessId);
-	static ContentServer s_Own;
 	const ulong T = 1700000000;
-
-	static bool StepUntil(Func<bool> done, int max = 3000)
-	{
-		for (int i = 0; i < max && !done(); i++) { Step(); Thread.Sleep(1); }
-		return done();
-	}
 
 	// A content server on a copy of the sample content, with these pages (page1..3) and files of package demo.
 	static void Serve(params string[] nameText)
 	{
-		if (s_Own == null)
-		{
-			foreach (string f in Directory.GetFiles(ContentFolder, "*", SearchOption.AllDirectories))
-			{
-				string to = Path.Combine(Own, Path.GetRelativePath(ContentFolder, f));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(f, to, true);
-			}
-			s_Own = new ContentServer();
-			s_Own.Start(Own);
-		}
+		string own = OwnServer();
 		for (int i = 0; i < nameText.Length; i += 2)
 		{
 			bool page = nameText[i].StartsWith("page");
-			File.WriteAllText(Path.Combine(Own, page ? "pages" : "files", "demo", nameText[i] + (page ? ".json" : "")), nameText[i + 1].Replace('\'', '"'));
+			File.WriteAllText(Path.Combine(own, page ? "pages" : "files", "demo", nameText[i] + (page ? ".json" : "")), nameText[i + 1].Replace('\'', '"'));
 		}
-		Preferences.Instance.fileServerUrl = s_Own.BaseUrl + "api/";
-		Preferences.Instance.targetMetaDataUrl = s_Own.BaseUrl;
 	}
 
 	static string Page(string name, params string[] sparks) => "{'tid':'demo','name':'" + name + "','title':'T','image_file_name':'" + name
