@@ -16,14 +16,6 @@ public class AppUiTests : EngineTest
 		Step(2);
 	}
 
-	static GameObject Child(GameObject parent, string name, params Type[] types)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		foreach (Type t in types) go.AddComponent(t);
-		return go;
-	}
-
 	// job 10: alerts and busy indicator
 	// The start image is in the cache already; the video's download fails.
 	[Fact]

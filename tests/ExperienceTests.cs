@@ -13,14 +13,6 @@ public class ExperienceTests : EngineTest
 		return go;
 	}
 
-	static GameObject Child(GameObject parent, string name, params Type[] types)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		foreach (Type t in types) go.AddComponent(t);
-		return go;
-	}
-
 	static GameObject Spawn(GameObject prefab, float x, float y, float z) => (GameObject)UnityEngine.Object.Instantiate(prefab, new Vector3(x, y, z), Quaternion.identity);
 
 	static GameController Game(int max)

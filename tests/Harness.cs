@@ -129,4 +129,13 @@ public abstract class EngineTest : IDisposable
 		foreach (Type t in components) go.AddComponent(t);
 		return go;
 	}
+
+	/// <summary>A child object under parent, with these components.</summary>
+	protected static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		foreach (Type t in components) go.AddComponent(t);
+		return go;
+	}
 }
