@@ -398,6 +398,7 @@ public class ARExperienceMgr : MonoBehaviour
                 asb.m_Error = m_WWW.error;
                 asb.m_IsDone = true;
                 Loader.EndLoader();
+                this.m_WWW = null;
                 yield break;
             }
 

@@ -75,7 +75,8 @@ public class EvteRoBehavior : MonoBehaviour {
 				InstText.SetActiveRecursively(false);
 			}
 		
-			Touch touchZero = Input.GetTouch(0);
+			// Reads the second finger only.
+			Touch touchZero = Input.GetTouch(1);
 
 			//explore prop immediately upon swipe
 			if (touchZero.deltaPosition.x > 0)	{

@@ -57,6 +57,13 @@ public class MyVideoPlaybackBehavior2 : MonoBehaviour
 				renderer.material.mainTexture = videoTexture;
 				mVideoPlayer.SetVideoTextureID(videoTexture.GetNativeTextureID());
 				mIsPrepared = true;
+				// Registered with the main camera's OnPauseChecker, which releases it on app pause.
+				OnPauseChecker pauseChecker = Camera.mainCamera != null ? Camera.mainCamera.GetComponent<OnPauseChecker>() : null;
+				if (pauseChecker != null)
+				{
+					pauseChecker.mVideoPlayers.Add(mVideoPlayer);
+					pauseChecker.ShowList();
+				}
 			}
 			return;
 		}
@@ -84,6 +91,13 @@ public class MyVideoPlaybackBehavior2 : MonoBehaviour
 		if (mCurrentState == VideoPlayerHelper.MediaState.PLAYING)
 		{
 			mVideoPlayer.Pause();
+			mCurrentState = mVideoPlayer.GetStatus();
 		}
+	}
+
+	// A surface hidden with its target (lost track) pauses; FadeBehavior2 plays it on when shown again.
+	void OnDisable()
+	{
+		PauseVideo();
 	}
 }

@@ -550,7 +550,6 @@ public class TargetPackageMgr : TargetMgr
                 InvalidateTargetPackageDueToError();
                 yield break;
             }
-            if (m_TargetPackageStatus.m_IsDone) yield break;
         }
 
         float tempTime = Time.realtimeSinceStartup;

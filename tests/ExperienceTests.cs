@@ -336,11 +336,11 @@ public class ExperienceTests : EngineTest
 	}
 
 	[Fact]
-	public void TwoFingerSwipesMoveBetweenItemsAndTapsActOnTheCentredOne()
+	public void TwoFingerSwipesOfTheSecondFingerMoveBetweenItemsAndTapsActOnTheCentredOne()
 	{
 		GameObject root = Explorer();
 		Vector2 right = new Vector2(10, 0), down = new Vector2(0, -10);
-		Touches(1, right, down);
+		Touches(1, down, right);
 		Step(45);
 		Assert.Equal(new[] { 1f, 0f, -1f }, new[] { X(root, "CF_Sack"), X(root, "CF_Shoe"), X(root, "CF_GiftCard") });
 		Touches(3, Vector2.zero);

@@ -70,6 +70,7 @@ public class MediaTests : SceneTest
 		v.gameObject.active = true;
 		Step(40);
 		Assert.Equal(State.PAUSED, v.CurrentState);
+		Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1), v.renderer.material.color);
 		f.StopVideo();
 		Assert.False(v.gameObject.active);
 	}
@@ -91,15 +92,25 @@ public class MediaTests : SceneTest
 		finally { SystemInfo.operatingSystem = os; }
 	}
 
+	// The surface registers its loaded player with the camera's checker; hidden with its target it pauses, shown again it plays on.
 	[Fact]
-	public void AppPauseReleasesTheListedPlayersAndThePreviousExperience()
+	public void AHiddenSurfacePausesAndPlaysOnWhenShownAndAppPauseReleasesItsPlayerAndTheExperience()
 	{
 		MyVideoPlaybackBehavior2 v = Video(out GameObject cam);
 		OnPauseChecker pc = cam.GetComponent<OnPauseChecker>();
-		pc.mVideoPlayers.Add(v.VideoPlayer);
-		pc.mVideoPlayers.Add(new VideoPlayerHelper());
-		GameObject exp = OnPauseChecker.prExp = new GameObject("experience");
+		Step(60);
+		Assert.Equal(new[] { v.VideoPlayer }, pc.mVideoPlayers);
+		Assert.Contains(EngineHost.LogLines, l => l.StartsWith("  List  added: "));
+		v.gameObject.active = false;
+		float at = v.VideoPlayer.GetCurrentPosition();
+		Step(30);
+		Assert.Equal(State.PAUSED, v.VideoPlayer.GetStatus());
+		Assert.Equal(at, v.VideoPlayer.GetCurrentPosition());
+		v.gameObject.active = true;
 		Step(40);
+		Assert.Equal(State.PLAYING, v.CurrentState);
+		Assert.InRange(v.VideoPlayer.GetCurrentPosition(), at, at + 1.4f);
+		GameObject exp = OnPauseChecker.prExp = new GameObject("experience");
 		EngineHost.Pause(true);
 		Step();
 		Assert.Empty(pc.mVideoPlayers);

@@ -194,6 +194,28 @@ public class SparkTests : EngineTest
 		Assert.Equal(Vector3.zero, GameObject.Find("Loader").transform.localScale);
 	}
 
+	// The failed download leaves no request behind that would keep the ring at 100% and hide the next one's.
+	[Fact]
+	public void AfterAFailedDownloadTheNextShowsTheRingUntilHalfASecondAfterItsEnd()
+	{
+		UseServer();
+		Open("page3", 1);
+		string files = Preferences.Instance.fileServerUrl;
+		Preferences.Instance.fileServerUrl = files.Replace("/api/", "/gone/");
+		Tap(400, 240);
+		Assert.True(StepUntil(() => !SparkMgr.m_InsideExperience));
+		Assert.Contains("Error downloading content: 404", MyLog.myLog);
+		Preferences.Instance.fileServerUrl = files;
+		Step(40);
+		Transform ring = GameObject.Find("Loader").transform;
+		Tap(400, 240);
+		Assert.Equal(Vector3.one, ring.localScale);
+		float t = Time.time;
+		Assert.True(StepUntil(() => ring.localScale == Vector3.zero));
+		Assert.True(Time.time > t + 0.4f, "hidden after " + (Time.time - t) + " s");
+		Assert.True(StepUntil(() => GameObject.Find("DemoModel(Clone)") != null));
+	}
+
 	[Fact]
 	public void AClosedModelIsKeptForItsNextLaunchAndALoadIsDroppedWhenItsPackageGoes()
 	{
