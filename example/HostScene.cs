@@ -82,6 +82,7 @@ public static class HostScene
 		GameObject root = Root("MainMenu");
 		GameObject cam = Child(root, "Camera", typeof(Camera), typeof(UICamera));
 		cam.camera.fieldOfView = 53.13f;
+		cam.camera.depth = 1f;	// over the AR camera, so a tap on the menu reaches it first
 		cam.transform.position = new Vector3(5f, 0f, -990f);
 		cam.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
 		GameObject panel = Child(root, "Panel");

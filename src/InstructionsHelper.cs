@@ -35,7 +35,8 @@ public class InstructionsHelper : MonoBehaviour
 			// Kept far from the scene, so no other camera's ray meets its collider.
 			m_Instructions = new GameObject("Instructions");
 			m_Instructions.transform.position = new Vector3(0f, -10000f, 0f);
-			m_Instructions.AddComponent<Camera>();
+			// Drawn over the menu, so its camera takes the taps first.
+			m_Instructions.AddComponent<Camera>().depth = 2f;
 			m_Instructions.AddComponent<UICamera>();
 
 			GameObject go = new GameObject("FullscreenInstruction");

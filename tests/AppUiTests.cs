@@ -220,6 +220,9 @@ public class AppUiTests : EngineTest
 		Tap(640, 288);
 		Assert.NotNull(GameObject.Find("Instructions"));
 		Tap(640, 348);
+		Assert.Null(GameObject.Find("Instructions"));
+		Assert.False(QCARHost.TorchOn);
+		Tap(640, 348);
 		Assert.True(QCARHost.TorchOn);
 		Tap(640, 348);
 		Assert.False(QCARHost.TorchOn);

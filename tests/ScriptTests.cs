@@ -558,6 +558,27 @@ public class ScriptTests : SceneTest
 		Assert.Equal(0, GameObject.Find("front").transform.childCount);
 	}
 
+	// The tracker's handler on each multi target shows the model under it only while that target is tracked.
+	[Fact]
+	public void EachMultiTargetModelShowsOnlyWhileItsOwnTargetIsTracked()
+	{
+		Enabler(MultiXml);
+		Enabler(MultiXml.Replace("box", "can"));
+		Func<string> shown = () => string.Concat(new[] { "box", "can" }.Select(n => GameObject.Find(n).transform.GetChild(0))
+			.Select(m => m.renderer.enabled && m.collider.enabled ? "1" : m.renderer.enabled || m.collider.enabled ? "?" : "0"));
+		Step();
+		Assert.Equal("00", shown());
+		foreach (string seen in new[] { "box", "can" })
+		{
+			QCARHost.See(seen);
+			Step();
+			Assert.Equal(seen == "box" ? "10" : "01", shown());
+			QCARHost.Lose();
+			Step();
+			Assert.Equal("00", shown());
+		}
+	}
+
 	[Fact]
 	public void MultiTargetEnablerLogsABlankAnUnloadableAndATargetlessDataSet()
 	{

@@ -318,7 +318,7 @@ public class SparkTests : EngineTest
 		EtceteraAndroid.CloseWebView();
 		Assert.True(StepUntil(() => GameObject.Find("ARCamera") != null));
 		Tap(at(sw.buttonReplay).x, at(sw.buttonReplay).y);
-		Assert.Equal(State.PLAYING, VideoManager.Instance.CurrentState);
+		Assert.True(Plays());
 		Assert.True(StepUntil(() => sw.buttonEndExit.gameObject.active, 90));
 		Tap(at(sw.buttonEndExit).x, at(sw.buttonEndExit).y);
 		Assert.False(SparkMgr.m_InsideExperience);

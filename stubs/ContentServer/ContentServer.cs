@@ -149,9 +149,6 @@ public class ContentServer
 				}
 			}
 			return Error(image == null ? "no image posted" : "no match");
-		case "offers":
-			type = "text/html";
-			return Text("<html><body><h1>Offers</h1><p>No offers today.</p></body></html>");
 		}
 		return NotFound(ref status, ref type);
 	}

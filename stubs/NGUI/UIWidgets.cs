@@ -11,7 +11,6 @@ public abstract class UIWidget : MonoBehaviour
 
 public class UILabel : UIWidget
 {
-	public UIFont font;
 	public string text { get; set; }
 	public int lineWidth { get; set; }
 }
@@ -30,7 +29,7 @@ public class UIFont : MonoBehaviour
 
 public class UIDrawCall
 {
-	public enum Clipping { None, HardClip, AlphaClip, SoftClip }
+	public enum Clipping { None = 0, SoftClip = 3 }
 }
 
 public class UIPanel : MonoBehaviour

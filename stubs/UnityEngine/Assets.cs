@@ -11,9 +11,9 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum TextureFormat { RGB24 = 3, ARGB32 = 5, RGB565 = 7 }
+	public enum FilterMode { Bilinear = 1 }
+	public enum TextureWrapMode { Clamp = 1 }
 
 	public class WWW
 	{
@@ -27,7 +27,6 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, (HttpContent)null) { }
 		public WWW(string url, WWWForm form) : this(url, form.Content()) { }
-		public WWW(string url, byte[] postData) : this(url, new ByteArrayContent(postData ?? new byte[0])) { }
 		WWW(string url, HttpContent post)
 		{
 			this.url = url;
@@ -80,18 +79,15 @@ namespace UnityEngine
 
 	public class WWWForm
 	{
-		readonly List<(string name, string value, byte[] data, string file, string mime)> m_Parts = new List<(string, string, byte[], string, string)>();
-		public void AddField(string name, string value) => m_Parts.Add((name, value ?? "", null, null, null));
-		public void AddBinaryData(string name, byte[] data, string fileName, string mimeType) => m_Parts.Add((name, null, data ?? new byte[0], fileName ?? "file.dat", mimeType ?? "application/octet-stream"));
+		readonly List<(string name, byte[] data, string file, string mime)> m_Parts = new List<(string, byte[], string, string)>();
+		public void AddBinaryData(string name, byte[] data, string fileName, string mimeType) => m_Parts.Add((name, data ?? new byte[0], fileName ?? "file.dat", mimeType ?? "application/octet-stream"));
 		internal HttpContent Content()
 		{
-			if (m_Parts.All(p => p.data == null)) return new FormUrlEncodedContent(m_Parts.Select(p => new KeyValuePair<string, string>(p.name, p.value)));
 			string boundary = Guid.NewGuid().ToString("N");
 			var mp = new MultipartFormDataContent(boundary);
 			mp.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("multipart/form-data; boundary=" + boundary);
 			foreach (var p in m_Parts)
 			{
-				if (p.data == null) { mp.Add(new StringContent(p.value), "\"" + p.name + "\""); continue; }
 				var c = new ByteArrayContent(p.data);
 				c.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(p.mime);
 				c.Headers.ContentDisposition = new System.Net.Http.Headers.ContentDispositionHeaderValue("form-data") { Name = "\"" + p.name + "\"", FileName = "\"" + p.file + "\"" };
@@ -119,7 +115,6 @@ namespace UnityEngine
 		public static void SetInt(string key, int v) => Set(key, "i:" + v);
 		public static string GetString(string key, string def = "") => Get(key, "s:") ?? def;
 		public static void SetString(string key, string v) => Set(key, "s:" + v);
-		public static void DeleteAll() { Prefs.Clear(); Save(); }
 		public static void Save()
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
@@ -191,7 +186,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		byte[] m_Bytes;
-		public TextAsset() : this(new byte[0]) { }
 		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
 		internal TextAsset(byte[] b) { m_Bytes = b; }
 		public byte[] bytes => m_Bytes;
@@ -229,9 +223,7 @@ namespace UnityEngine
 		}
 		internal override Object CloneAsset() { var t = (Texture2D)base.CloneAsset(); t.m_Pixels = (Color32[])m_Pixels.Clone(); return t; }
 
-		public Color GetPixel(int x, int y) => m_Pixels[Idx(x, y)];
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = c; }
-		int Idx(int x, int y) => Math.Clamp(y, 0, m_Height - 1) * m_Width + Math.Clamp(x, 0, m_Width - 1);
 		public Color[] GetPixels() => m_Pixels.Select(p => (Color)p).ToArray();
 		public void SetPixels(Color[] c) { for (int i = 0; i < m_Pixels.Length && i < c.Length; i++) m_Pixels[i] = c[i]; }
 		public void Apply() { }

@@ -6,11 +6,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
-	public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-	public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
+	public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
+	public enum ScreenOrientation { Portrait = 1, LandscapeLeft = 3 }
+	public enum FullScreenMovieControlMode { Full = 0, CancelOnInput = 2 }
+	public enum FullScreenMovieScalingMode { AspectFit = 1 }
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
 	public class Shader : Object
@@ -109,19 +109,15 @@ namespace UnityEngine
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = "";
-		public Color color { get; set; } = Color.white;
 	}
 
 	public class GUIText : Behaviour
 	{
 		public string text { get; set; } = "";
-		public Color color { get; set; } = Color.white;
 	}
 
 	public class GUITexture : Behaviour
 	{
-		public Texture texture { get; set; }
-		public Color color { get; set; } = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 	}
 
 	public class Light : Behaviour
@@ -134,7 +130,6 @@ namespace UnityEngine
 		public float emissionRate { get; set; } = 10f;
 		public bool isPlaying { get; private set; }
 		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
 		public void Clear() { }
 	}
 
@@ -163,7 +158,6 @@ namespace UnityEngine
 	// Keeps what was played: Play / PlayOneShot make isPlaying true until Stop.
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip { get; set; }
 		public bool isPlaying { get; private set; }
 		public void Play() => isPlaying = true;
 		public void Stop() => isPlaying = false;

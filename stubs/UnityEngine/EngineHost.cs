@@ -355,10 +355,9 @@ namespace UnityEngine
 		public static float deltaTime => EngineHost.s_Delta;
 		public static float time => (float)EngineHost.s_Time;
 		public static float realtimeSinceStartup => (float)EngineHost.s_Time;
-		public static int frameCount => EngineHost.s_Frame;
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began = 0, Moved = 1, Ended = 3, Canceled = 4 }
 
 	public struct Touch
 	{
@@ -374,11 +373,9 @@ namespace UnityEngine
 		public static int touchCount => EngineHost.Touches.Count;
 		public static Touch[] touches => EngineHost.Touches.ToArray();
 		public static Touch GetTouch(int i) => EngineHost.Touches[i];
-		public static bool GetKey(KeyCode k) => EngineHost.s_KeysNow.Contains(k);
 		public static bool GetKeyDown(KeyCode k) => EngineHost.s_KeysNow.Contains(k) && !EngineHost.s_KeysPrev.Contains(k);
-		public static bool GetKeyUp(KeyCode k) => !EngineHost.s_KeysNow.Contains(k) && EngineHost.s_KeysPrev.Contains(k);
 		public static float GetAxis(string name) => EngineHost.Axes.TryGetValue(name, out float v) ? v : 0f;
 	}
 
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319, Mouse0 = 323, Mouse1 = 324, Mouse2 = 325 }
+	public enum KeyCode { Escape = 27 }
 }

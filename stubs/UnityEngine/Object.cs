@@ -68,7 +68,6 @@ namespace UnityEngine
 		internal Transform m_Transform;
 		string m_Tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false) { }
 		internal GameObject(string name, bool template)
 		{
@@ -162,7 +161,6 @@ namespace UnityEngine
 		}
 		public void BroadcastMessage(string method) => BroadcastMessage(method, null, SendMessageOptions.RequireReceiver);
 		public void BroadcastMessage(string method, object value) => BroadcastMessage(method, value, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string method, SendMessageOptions o) => BroadcastMessage(method, null, o);
 		public void BroadcastMessage(string method, object value, SendMessageOptions options)
 		{
 			bool any = false;
@@ -210,21 +208,9 @@ namespace UnityEngine
 		public Light light => m_GameObject.light;
 		public Camera camera => m_GameObject.camera;
 
-		public Component GetComponent(Type t) => m_GameObject.GetComponent(t);
-		public Component GetComponent(string t) => m_GameObject.GetComponent(t);
 		public T GetComponent<T>() where T : Component => m_GameObject.GetComponent<T>();
-		public Component[] GetComponents(Type t) => m_GameObject.GetComponents(t);
 		public T[] GetComponents<T>() where T : Component => m_GameObject.GetComponents<T>();
-		public Component GetComponentInChildren(Type t) => m_GameObject.GetComponentInChildren(t);
-		public T GetComponentInChildren<T>() where T : Component => m_GameObject.GetComponentInChildren<T>();
-		public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(t, includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-		public void SendMessage(string m) => m_GameObject.SendMessage(m);
-		public void SendMessage(string m, object v) => m_GameObject.SendMessage(m, v);
-		public void SendMessage(string m, object v, SendMessageOptions o) => m_GameObject.SendMessage(m, v, o);
-		public void BroadcastMessage(string m) => m_GameObject.BroadcastMessage(m);
-		public void BroadcastMessage(string m, object v) => m_GameObject.BroadcastMessage(m, v);
-		public void BroadcastMessage(string m, object v, SendMessageOptions o) => m_GameObject.BroadcastMessage(m, v, o);
 
 		// Whether the component takes part in the frame (enabled and on an active object).
 		internal virtual bool IsEnabled => true;

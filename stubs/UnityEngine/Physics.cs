@@ -5,12 +5,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, Nothing = 4 }
 
 	public class Camera : Behaviour
 	{
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
+		public float depth { get; set; }
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
 		public float aspect => (float)Screen.width / Math.Max(1, Screen.height);

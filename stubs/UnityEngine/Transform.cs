@@ -49,7 +49,6 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
 		public Transform parent { get => m_Parent; set => SetParent(value, true); }
-		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == m_Parent) return;

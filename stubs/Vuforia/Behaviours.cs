@@ -44,8 +44,22 @@ public class QCARBehaviour : MonoBehaviour
 	}
 }
 
+// Shows the renderers and colliders under its trackable while the tracker tracks it, and hides them while it does not.
 public class DefaultTrackableEventHandler : MonoBehaviour
 {
+	bool? m_Tracked;
+
+	void Update()
+	{
+		bool tracked = TrackerManager.Instance.GetStateManager().IsTracked(GetComponent<TrackableBehaviour>());
+		if (m_Tracked == tracked)
+			return;
+		m_Tracked = tracked;
+		foreach (Renderer r in GetComponentsInChildren<Renderer>(true))
+			r.enabled = tracked;
+		foreach (Collider c in GetComponentsInChildren<Collider>(true))
+			c.enabled = tracked;
+	}
 }
 
 public class CloudRecoBehaviour : MonoBehaviour

@@ -13,6 +13,7 @@ public class CameraDevice
 
 	public bool SetFlashTorchMode(bool on)
 	{
+		UnityEngine.Debug.Log("[torch] " + (on ? "on" : "off"));
 		QCARHost.TorchOn = on;
 		return true;
 	}

@@ -177,12 +177,17 @@ public class StateManager
 	// The targets the host sees, of active data sets or enabled from cloud results, each posed in front of the main camera.
 	public IEnumerable<TrackableBehaviour> GetActiveTrackableBehaviours()
 	{
-		List<DataSet> active = ((ImageTracker)TrackerManager.Instance.GetTracker(Tracker.Type.IMAGE_TRACKER)).m_Active;
-		List<TrackableBehaviour> res = m_Behaviours.Values.Where(b => b != null && QCARHost.SeenTarget != null && b.m_Name == QCARHost.SeenTarget
-			&& (b.m_DataSet == null || active.Contains(b.m_DataSet))).ToList();
+		List<TrackableBehaviour> res = m_Behaviours.Values.Where(IsTracked).ToList();
 		foreach (TrackableBehaviour b in res)
 			Pose(b);
 		return res;
+	}
+
+	internal bool IsTracked(TrackableBehaviour b)
+	{
+		List<DataSet> active = ((ImageTracker)TrackerManager.Instance.GetTracker(Tracker.Type.IMAGE_TRACKER)).m_Active;
+		return b != null && QCARHost.SeenTarget != null && b.m_Name == QCARHost.SeenTarget && m_Behaviours.ContainsValue(b)
+			&& (b.m_DataSet == null || active.Contains(b.m_DataSet));
 	}
 
 	internal TrackableBehaviour Create(Type type, string objectName, string name, TrackableType trackableType, Vector2 size, DataSet dataSet)
