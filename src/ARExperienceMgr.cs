@@ -194,6 +194,7 @@ public class ARExperienceMgr : MonoBehaviour
             return true;
         }
 
+        this.m_ActiveExperience = null;
         return false;
     }
 
@@ -216,10 +217,6 @@ public class ARExperienceMgr : MonoBehaviour
 
     private void _CreateExperience(Transform parentXfrm, IRFileDesc fileDesc, page_element jsonInfo, OnARExperienceClosed callback)
     {
-        // Stored before the checks. SetUpGameobjectBasedOnJson reads it when any load finishes, so
-        // a later call changes what a pending load receives.
-        this.currentExperienceJsonInfo = jsonInfo;
-
         if (null == parentXfrm || null == fileDesc)
         {
             return;
@@ -292,6 +289,9 @@ public class ARExperienceMgr : MonoBehaviour
         this.m_PendingExperience = new ExperienceStatus();
         this.m_PendingExperience.m_FileDesc = fileDesc;
         this.m_PendingExperience.m_AssetBundleStatus = asb;
+        // Stored only for a load that starts here; SetUpGameobjectBasedOnJson reads it when that
+        // load finishes.
+        this.currentExperienceJsonInfo = jsonInfo;
         // The parent is kept apart from the pending status so it can be cleared before the load
         // ends.
         this.m_ParentXfrm = parentXfrm;
@@ -463,8 +463,6 @@ public class ARExperienceMgr : MonoBehaviour
             try
             {
                 asb.m_GameObject = Instantiate(assetBundle.mainAsset) as GameObject;
-                // Unload(false) frees the bundle data but keeps the assets the new instance uses.
-                assetBundle.Unload(false);
 
                 if (null != asb.m_GameObject)
                 {
@@ -482,6 +480,11 @@ public class ARExperienceMgr : MonoBehaviour
             catch (System.Exception e)
             {
                 asb.m_Error = "Could not create GameObject from AssetBundle, error: " + e.Message;
+            }
+            finally
+            {
+                // Unload(false) frees the bundle data but keeps the assets the new instance uses.
+                assetBundle.Unload(false);
             }
         }
 

@@ -72,6 +72,10 @@ public class ImageTrackerEx : QCARInt.dImageTracker
                 		dataSetEx.m_DataSet = null;
             		}
             		m_DataSets.Remove(dataSetEx);
+            		if (m_ActiveDataSet == dataSetEx)
+            		{
+                		m_ActiveDataSet = null;
+            		}
             		dataSetEx.Destroy();
         	}
     	}

@@ -83,7 +83,7 @@ public class SparkMgr : MonoBehaviour
 
 	private void HandleNullTargetInfo()
 	{
-		if( m_LastTargetInfoTime >= 0 && string.IsNullOrEmpty( m_LastTargetName ) )
+		if( m_LastTargetInfoTime >= 0 && !string.IsNullOrEmpty( m_LastTargetName ) )
 		{
 			m_LastTargetName = null;
 			m_LastTargetInfoTime = -1;
@@ -117,7 +117,7 @@ public class SparkMgr : MonoBehaviour
 			if( Preferences.Instance.verboseLogging && m_PageJSON != null )
 				Debug.Log( m_PageJSON.ToString() + " PAGEJSON");
 			
-			if( m_PageJSON.json_data != null && m_PageJSON.json_data.Length > 0 )
+			if( m_PageJSON != null && m_PageJSON.json_data != null && m_PageJSON.json_data.Length > 0 )
 			{
 				Debug.Log("Spark : " + m_PageJSON.json_data[0].content.type);
 				GaldarixAnalytics.Instance.LogEvent("Target json acquired", new Dictionary<string, string>{{"JSON Data", tempTargetInfo.m_JSON},
@@ -126,7 +126,7 @@ public class SparkMgr : MonoBehaviour
 					{"Target Name", m_PageJSON.name},
 					{"Target Unique Name", m_PageJSON.image_file_name},},false);
 			}
-			else
+			else if( m_PageJSON != null )
 			{
 				Debug.LogWarning("Spark : Missing!");
 				GaldarixAnalytics.Instance.LogEvent("Target json acquired", new Dictionary<string, string>{{"JSON Data", tempTargetInfo.m_JSON},
@@ -557,7 +557,7 @@ public class SparkMgr : MonoBehaviour
 		m_LaunchAutoStart = false;
 
 
-		if( null == m_PageJSON.json_data )
+		if( null == m_PageJSON || null == m_PageJSON.json_data )
 			return;
 
 		int sparkCount = m_PageJSON.json_data.Length;

@@ -175,13 +175,13 @@ public class TargetInfo
 						
 					}
 				}
-				
-				processingJson = false;
 			}
 			else
 			{
 				Debug.Log("METADATA EMPTY, USING ORIGINAL VALUES");
 			}
+			
+			processingJson = false;
 		}
 		
 		yield return null;

@@ -135,6 +135,7 @@ public class TargetPackageMgr : TargetMgr
                         }
                         else    // already changed
                         {
+                            tp.Invalidate();
                         }
                     }
                     else    // brand new
@@ -329,7 +330,7 @@ public class TargetPackageMgr : TargetMgr
         // load is for the same package.
         if (m_TargetPackageStatus != null)      // arleady in progress
         {
-            return (m_TargetPackageStatus.m_Package.m_tid == packageName);
+            return (m_TargetPackageStatus.m_Package != null && m_TargetPackageStatus.m_Package.m_tid == packageName);
         }
 
         if (!Preferences.Instance.AssertInternetConnectivity())
@@ -548,6 +549,10 @@ public class TargetPackageMgr : TargetMgr
             if (!String.IsNullOrEmpty (m_TargetPackageStatus.m_Error))
             {
                 InvalidateTargetPackageDueToError();
+                yield break;
+            }
+            if (m_TargetPackageStatus.m_IsDone)
+            {
                 yield break;
             }
         }
@@ -837,6 +842,10 @@ public class TargetPackageMgr : TargetMgr
         {
             MyLog.Log( String.Format( "Error retrieving page_json for: ({0},{1})", packageName, targetName));
             MyLog.Log( "  error was: " + www.error);
+            if (tis.m_Pkg != null)
+            {
+                tis.m_Pkg.m_PendingTargetInfo = null;
+            }
             yield break;
         }
 

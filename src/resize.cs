@@ -24,17 +24,17 @@ public class Resize
                 for (j = 0; j < block_h; j++) {
                     for (i = 0; i < block_w; i++) {
                         padding_value = 0;
-                        // Averages a block_w by block_h window of input pixels starting at offset
-                        // (i, j) inside the current input tile.
-                        for (int k = j; k < block_h + j; k++) {
-                            for (int l = i; l < block_w + i; l++) {
+                        // Averages a window of input pixels starting at offset (i, j) inside the
+                        // current input tile, sized so the last window ends at the tile's edge.
+                        for (int k = j; k < step_y - block_h + 1 + j; k++) {
+                            for (int l = i; l < step_x - block_w + 1 + i; l++) {
                                 padding_value += image[(y + k) * width_in + (x + l)];
                             }
                         }
 
                         // Integer division truncates, so the average rounds down and always fits
                         // in a byte.
-                        padding_value = padding_value / (block_w * block_h);
+                        padding_value = padding_value / ((step_x - block_w + 1) * (step_y - block_h + 1));
 
                         image_out[(idx_block + j) * width_out + idx_line + i] = (byte)padding_value;
                     }

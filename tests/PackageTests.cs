@@ -139,6 +139,54 @@ public class PackageTests : EngineTest
 		Assert.Equal(new[] { "new demo" }, m_Events);
 	}
 
+	[Fact]
+	public void APageRequestThatFailedIsMadeAgainWhenTheTargetIsSeenAgain()
+	{
+		TargetMgr mgr = Launch();
+		string files = Preferences.Instance.fileServerUrl;
+		Preferences.Instance.fileServerUrl = files.Replace("/api/", "/gone/");
+		See("page1");
+		Assert.True(StepUntil(() => EngineHost.LogLines.Contains("Error retrieving page_json for: (demo,page1)")));
+		Preferences.Instance.fileServerUrl = files;
+		Lose();
+		See("page1");
+		Assert.True(StepUntil(() => mgr.GetActiveTargetInfo() != null));
+	}
+
+	// A reload of the active package that is up to date keeps it; one of a package no longer active drops its data set.
+	[Fact]
+	public void AReloadKeepsACurrentActivePackageAndDropsOneThatIsNoLongerActive()
+	{
+		TargetPackageMgr mgr = (TargetPackageMgr)Launch();
+		Assert.True(mgr.LoadPackageFromCacheOrDownload("demo", true));
+		Assert.True(StepUntil(() => EngineHost.LogLines.Any(l => l.StartsWith("Version in our cache is already up to date")) && Active()));
+		Assert.DoesNotContain(EngineHost.LogLines, l => l.Contains("Exception"));
+		Assert.True(mgr.PushTargetPackage("demo2"));
+		Assert.True(StepUntil(Active));
+		Assert.True(mgr.LoadPackageFromCacheOrDownload("demo", true, true));
+		Assert.True(StepUntil(() => Downloads("demo") == 2 && Active()));
+		Assert.Single(TrackerManager.Instance.GetStateManager().GetTrackableBehaviours(), b => b.TrackableName == "page1");
+		Assert.Equal("demo2", Preferences.Instance.tid);
+	}
+
+	// While the alert of a failed load shows, the next failed load waits; a load asked for then is refused.
+	[Fact]
+	public void ALoadAskedForWhileAFailedOneWaitsBehindAnAlertIsRefused()
+	{
+		TargetPackageMgr mgr = (TargetPackageMgr)Launch();
+		Assert.True(mgr.PushTargetPackage("nosuch"));
+		Assert.True(StepUntil(() => GaldarixUtils.InsideAlert()));
+		Assert.True(mgr.PushTargetPackage("nosuch2"));
+		Assert.True(StepUntil(() => EngineHost.LogLines.Count(l => l.StartsWith("target_json request failed")) == 2));
+		Assert.False(mgr.LoadPackageFromCacheOrDownload("demo2"));
+		EtceteraAndroid.PressAlertButton();
+		Assert.True(StepUntil(() => GaldarixUtils.InsideAlert()));
+		EtceteraAndroid.PressAlertButton();
+		Assert.True(StepUntil(() => !mgr.PackageDownloadInProgress() && !GaldarixUtils.InsideAlert()));
+		Assert.True(mgr.PushTargetPackage("demo2"));
+		Assert.True(StepUntil(() => Preferences.Instance.tid == "demo2" && Active()));
+	}
+
 	// job 4: image-recognition scan
 	[Fact]
 	public void AScannedPosterSwitchesToItsPackage()
@@ -186,13 +234,16 @@ public class PackageTests : EngineTest
 	}
 
 	[Fact]
-	public void ResizeTakesTheFirstPixelOfEachTileWhenShrinkingByWholeFactors()
+	public void ResizeAveragesWindowsThatStayInsideEachTile()
 	{
 		byte[] img = Enumerable.Range(0, 1280 * 960).Select(i => (byte)(i * 7 % 251)).ToArray();
-		byte[] Expected(int w, int step) => Enumerable.Range(0, w * (w * 3 / 4)).Select(i => img[(i / w) * step * 1280 + (i % w) * step]).ToArray();
+		byte[] Expected(int w, int step) => Enumerable.Range(0, w * (w * 3 / 4)).Select(i => (byte)(Enumerable.Range(0, step * step)
+			.Sum(k => img[((i / w) * step + k / step) * 1280 + (i % w) * step + k % step]) / (step * step))).ToArray();
 		Assert.Equal(Expected(640, 2), new Resize(img, 1280, 960, 640, 480).get_result());
 		Assert.Equal(Expected(320, 4), new Resize(img, 1280, 960, 320, 240).get_result());
 		Assert.Equal(img, new Resize(img, 1280, 960, 1280, 960).get_result());
+		// 4 to 3: 2x2 windows at offsets 0, 1 and 2 of each 4x4 tile.
+		Assert.Equal(new byte[] { 2, 3, 4, 6, 7, 8, 10, 11, 12 }, new Resize(Enumerable.Range(0, 16).Select(i => (byte)i).ToArray(), 4, 4, 3, 3).get_result());
 		Resize r = new Resize(new byte[1], 1, 1, 1, 1);
 		Assert.Equal(new[] { 160, 160, 1, 0 }, new[] { r.calc_gcd(640, 480), r.calc_gcd(480, 640), r.calc_gcd(7, 5), r.calc_gcd(0, 5) });
 	}

@@ -118,6 +118,16 @@ public class SparkTests : EngineTest
 		Assert.True(StepUntil(() => Sparks().Length == 1 && Sparks()[0].parent.parent.name == "page3", 600));
 	}
 
+	// The camera goes straight on to a page whose data does not parse: the last page's sparks go.
+	[Fact]
+	public void APageWhoseDataDoesNotParseTakesTheLastPagesSparksAway()
+	{
+		Serve("page2", "{'tid':'demo','name':'page2','updated':1700000100000,'json_data': {},'size_x':200,'size_y':150}");
+		Open("page1", 3);
+		QCARHost.See("page2");
+		Assert.True(StepUntil(() => Sparks().Length == 0 && GameObject.Find("SparkMgrBaseObj")?.transform.parent.name == "page2"));
+	}
+
 	[Fact]
 	public void AnUnknownTypeIsSkippedALinkWithoutURLDoesNothingAndOneWithAVideoURLOpensIt()
 	{
@@ -239,6 +249,32 @@ public class SparkTests : EngineTest
 		Tap(400, 240);
 		Assert.True(model.active);
 		Assert.Equal("page3", model.transform.parent.name);
+	}
+
+	// The reloaded package takes the cached model with its old target; a failed fetch of a new one blocks no later one.
+	[Fact]
+	public void AModelGoneWithItsTargetIsFetchedAgainAfterAFailedFetch()
+	{
+		UseServer();
+		Open("page3", 1);
+		Tap(400, 240);
+		Assert.True(StepUntil(() => GameObject.Find("DemoModel(Clone)") != null));
+		GameObject model = GameObject.Find("DemoModel(Clone)");
+		QCARHost.Lose();
+		Assert.True(StepUntil(() => !model.active));
+		TargetPackageMgr mgr = (TargetPackageMgr)TargetMgr.GetInstance();
+		Assert.True(mgr.LoadPackageFromCacheOrDownload("demo", true, true));
+		Assert.True(StepUntil(() => model == null && !mgr.PackageDownloadInProgress()));
+		See("page3", 1);
+		File.Delete(Cached("bundle1"));
+		string files = Preferences.Instance.fileServerUrl;
+		Preferences.Instance.fileServerUrl = files.Replace("/api/", "/gone/");
+		Tap(400, 240);
+		Assert.True(StepUntil(() => !SparkMgr.m_InsideExperience));
+		Preferences.Instance.fileServerUrl = files;
+		Step(40);
+		Tap(400, 240);
+		Assert.True(StepUntil(() => GameObject.Find("DemoModel(Clone)") != null));
 	}
 
 	// job 8: video on the target
