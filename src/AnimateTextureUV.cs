@@ -29,9 +29,9 @@ public class AnimateTextureUV : MonoBehaviour
             // The frame comes from Time.time, not the accumulated timer, so skipped ticks don't
             // slow the animation. Example: at 3.0 s and 10 fps, frame 30 wraps to 6, giving an x
             // offset of 6/24 = 0.25.
-            float currIndex = Time.time * framesPerSecond % (uvAnimationTileX * uvAnimationTileY); //%   % is used to calculate remaindr (to loop it when its over).
+            float currIndex = (int)(Time.time * framesPerSecond) % (uvAnimationTileX * uvAnimationTileY); //%   % is used to calculate remaindr (to loop it when its over).
             float index = currIndex % uvAnimationTileX;
-            float index2 = currIndex / uvAnimationTileX;
+            float index2 = (int)(currIndex / uvAnimationTileX);
             // V starts at the bottom, so 1 - scale.y is the top row.
             Vector2 offset = new Vector2(index * scale.x, 1.0f - scale.y - index2 * scale.y);
             renderer.material.SetTextureOffset("_MainTex", offset);

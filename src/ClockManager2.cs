@@ -77,9 +77,7 @@ public class ClockManager2 : MonoBehaviour {
 		
 		yield return new WaitForSeconds(transCubeAnimSpeed*3.5f);
 		
-		// Loops over clockArrayLength (4), not clockArray.Length, so clockArray must hold at least
-		// four entries.
-		for(int i=0; i<clockArrayLength; ++i) {
+		for(int i=0; i<clockArray.Length; ++i) {
 			clockArray[i].SetActiveRecursively(i==clockID);
 		}
 	}

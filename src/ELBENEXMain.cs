@@ -37,8 +37,8 @@ public class ELBENEXMain : MonoBehaviour {
 	// Use this for initialization
 	IEnumerator Start () {	
 		sound = GameObject.Find ("CameraSound");
-		// Links are parsed only when the download has no error, and otherwise runWWWonce stays
-		// true and nothing retries.
+		// Links are parsed only when the download has no error; otherwise the error is logged,
+		// runWWWonce stays true and nothing retries.
 		if (runWWWonce)
         {
 
@@ -51,6 +51,8 @@ public class ELBENEXMain : MonoBehaviour {
                 ParseString(myLINKS);
                 runWWWonce = false;
             }
+            else
+                Debug.Log("WWW failed: " + www.error);
 
         }
 	}

@@ -20,11 +20,11 @@ public class MouseOrbit : MonoBehaviour
 
     void Start () 
     {
-        // Euler y is yaw and x is pitch, so the first Update continues from the current rotation
-        // instead of snapping.
+        // Euler y is yaw and x is pitch (read past 180 as the negative pitch it is), so the first
+        // Update continues from the current rotation instead of snapping.
         Vector3 angles = transform.eulerAngles;
         x = angles.y;
-        y = angles.x;
+        y = angles.x > 180f ? angles.x - 360f : angles.x;
 
         // Make the rigid body not change rotation
         if (rigidbody)

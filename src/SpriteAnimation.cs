@@ -15,15 +15,14 @@ public class SpriteAnimation : MonoBehaviour {
 	// Update is called once per frame
 	void Update () 
 	{	
-		float index = Time.time * framesPerSecond;
-		// With 4x2 tiles at 10 fps the index loops through 0 to 8, and its fraction carries into
-		// the offset.
+		int index = (int)(Time.time * framesPerSecond);
+		// With 4x2 tiles at 10 fps the whole index loops through 0 to 7, one tile per frame.
 		index = index % (uvAnimationTileX * uvAnimationTileY);
 		
 		Vector2 size = new Vector2 (1.0f / uvAnimationTileX, 1.0f / uvAnimationTileY);
 		
 		float uIndex = index % uvAnimationTileX;
-		// Not floored, so the row offset slides smoothly rather than stepping from row to row.
+		// Whole division, so the row offset steps from row to row.
 		float vIndex = (float)(index / uvAnimationTileX);
 		
 		// V is flipped so the first frame is the top-left tile.

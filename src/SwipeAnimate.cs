@@ -17,7 +17,7 @@ public bool xAxisGesture = true;
 /// </summary>
 void Start () {
 for(var i = 0; i < animations.Length; i++){
-    if(animations[i]==animation.clip.name){
+    if(animation.clip != null && animations[i]==animation.clip.name){
         currentIndex = i;
     }
 }

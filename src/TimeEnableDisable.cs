@@ -49,15 +49,15 @@ void OnEnable()
 
 	if (bQCarActive) // If QCAR is Active, Accumulate time
 		{
-		// After firing, time stops accumulating, so the lists are applied once per enable. With
-		// ActivateTime 0, though, 0 >= 0 holds on every active frame.
+		// After firing, time stops accumulating and firstrun holds the lists back, so they are
+		// applied once per enable, also with ActivateTime 0.
 		if (firstrun == false)
 			{
 			LiveTime = LiveTime + Time.deltaTime;
 			}
 		}
 	
-	if (LiveTime >= ActivateTime && bQCarActive)
+	if (LiveTime >= ActivateTime && bQCarActive && firstrun == false)
 		{
 		// Toggle Enable and Disable Objects
 		if (EnableObjects.Length>0)

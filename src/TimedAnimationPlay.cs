@@ -51,9 +51,8 @@ public class TimedAnimationPlay : MonoBehaviour {
 				}
 			}
 		
-		// With ActivateTime 0, LiveTime stays at 0 after firing, so the clip is played on every
-		// frame the camera is active.
-		if (LiveTime >= ActivateTime && bQCarActive)
+		// Plays once per enable: firstrun holds it back after firing, also with ActivateTime 0.
+		if (LiveTime >= ActivateTime && bQCarActive && firstrun == false)
 			{
 			// Play the animation
 			

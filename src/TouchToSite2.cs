@@ -76,8 +76,12 @@ public class TouchToSite2 : MonoBehaviour {
         if (Input.touchCount == 0)
         {
             // Time without touches adds up until it reaches 0.2 seconds, and only then can the
-            // next tap count.
+            // next tap count; a touch starts the count over.
             TouchResetTime += Time.deltaTime;
+        }
+        else
+        {
+            TouchResetTime = 0f;
         }
 
         if (TouchResetTime >= 0.2f)

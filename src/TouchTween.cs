@@ -65,14 +65,18 @@ public class TouchTween : MonoBehaviour {
                 Debug.Log("" + " Name: " + hit.transform.name);
                 if (hit.transform == this.gameObject.transform)
                 {
-                    // Touched is never set back to false in this class, so the tap move runs once
-                    // per instance.
                     Touched = true;     //prevent double handleing
 
                     iTween.MoveTo(_goToMove, _goToPos, _time);
 
                 }
             }
+        }
+
+        //reset touch on no touch
+        if (Input.touchCount == 0)
+        {
+            Touched = false;
         }
 	}
 

@@ -167,6 +167,13 @@ public class ExperienceTests : EngineTest
 		Assert.Equal(Vector3.one, fx.transform.localScale);
 		Step(15);
 		Assert.Equal("0100", Shown(m));
+		EngineHost.Touches.Add(new Touch { position = new Vector2(400, 240), phase = TouchPhase.Began });
+		Step();
+		EngineHost.Touches[0] = new Touch { position = new Vector2(400, 240), phase = TouchPhase.Moved };
+		Step(20);
+		EngineHost.Touches.Clear();
+		Step(30);
+		Assert.Equal("0010", Shown(m));
 	}
 
 	[Fact]

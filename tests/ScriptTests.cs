@@ -371,6 +371,13 @@ public class ScriptTests : SceneTest
 		Near(new Vector3(80, 10, 0), c.transform.eulerAngles);
 		Assert.Equal(10f, Vector3.Distance(t.transform.position, c.transform.position), 3);
 		Assert.Equal(2 + 10 * (float)Math.Sin(80 * Math.PI / 180), c.transform.position.y, 3);
+		GameObject up = Make("up", typeof(MouseOrbit));
+		up.transform.rotation = Quaternion.Euler(-10, 0, 0);
+		up.GetComponent<MouseOrbit>().target = t.transform;
+		up.active = true;
+		EngineHost.Axes.Clear();
+		Step();
+		Assert.Equal(350, up.transform.eulerAngles.x, 2);
 	}
 
 	// job 22: slides and sequences
@@ -471,6 +478,9 @@ public class ScriptTests : SceneTest
 		for (int i = 0; i < 6; i++) EngineHost.Step(0.1f);
 		Assert.Equal(0.25f, b.renderer.material.GetTextureOffset("_MainTex").x, 3);
 		Assert.Equal(1f / 24, b.renderer.material.GetTextureScale("_MainTex").x, 5);
+		EngineHost.Step(0.15f);
+		Near(new Vector2(0.75f, 0), a.renderer.material.GetTextureOffset("_MainTex"));
+		Near(new Vector2(7f / 24, 0), b.renderer.material.GetTextureOffset("_MainTex"));
 	}
 
 	// job 23: timed scripts
@@ -505,6 +515,15 @@ public class ScriptTests : SceneTest
 		timer.active = true;
 		Step(40);
 		Assert.True(on.active && anim.animation.isPlaying);
+		te.ActivateTime = ta.ActivateTime = 0;
+		timer.active = false;
+		timer.active = true;
+		Step();
+		Assert.True(on.active && anim.animation.isPlaying);
+		on.active = false;
+		anim.animation.Stop();
+		Step();
+		Assert.False(on.active || anim.animation.isPlaying);
 	}
 
 	[Fact]
