@@ -24,6 +24,7 @@ public class FullscreenInstruction : MonoBehaviour
 	
 	private Vector2 screenRatios;
 	private bool UnrecognizedScreenSize;
+	private Vector3 startScale;
 	
     // Use this for initialization
     private void Start()
@@ -34,6 +35,7 @@ public class FullscreenInstruction : MonoBehaviour
 		screenRatios.x = (float)Screen.height/(float)Screen.width;
 		screenRatios.y = (float)Screen.width/(float)Screen.height;
         m_uiTexture = gameObject.GetComponent<UITexture>();
+        startScale = m_uiTexture.transform.localScale;
         
         LoadImages();
 
@@ -160,8 +162,8 @@ public class FullscreenInstruction : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Uses whichever texture is assigned at call time. A 640x1136 texture in portrait multiplies x
-	/// by 1.775.
+	/// Uses whichever texture is assigned at call time. A 640x1136 texture in portrait multiplies the
+	/// start x scale by 1.775.
 	/// </summary>
 	private void ResizeMainTexture(bool Portrait)
 	{
@@ -169,9 +171,9 @@ public class FullscreenInstruction : MonoBehaviour
 		int width = m_uiTexture.material.mainTexture.width;
 		
 		if (Portrait)	
-			m_uiTexture.transform.localScale = new Vector3(m_uiTexture.transform.localScale.x*height/width , m_uiTexture.transform.localScale.y, m_uiTexture.transform.localScale.z) ;
+			m_uiTexture.transform.localScale = new Vector3(startScale.x*height/width , startScale.y, startScale.z) ;
 		else
-			m_uiTexture.transform.localScale = new Vector3(m_uiTexture.transform.localScale.x ,m_uiTexture.transform.localScale.y*width/height, m_uiTexture.transform.localScale.z);
+			m_uiTexture.transform.localScale = new Vector3(startScale.x ,startScale.y*width/height, startScale.z);
 	}
 	
 }

@@ -279,7 +279,8 @@ public class GaldarixUtils : MonoBehaviour
     private Action m_AlertCloseCallback;
 
     /// <summary>
-    /// Clears the flag before running the callback, so the callback can open another alert.
+    /// Clears the flag and the callback before running it, so the callback can open another alert
+    /// with its own callback.
     /// </summary>
     private void OnAlertOkay(string button)
     {
@@ -288,8 +289,9 @@ public class GaldarixUtils : MonoBehaviour
 
         if (null != m_AlertCloseCallback)
         {
-            m_AlertCloseCallback();
+            Action callback = m_AlertCloseCallback;
             m_AlertCloseCallback = null;
+            callback();
         }
     }
 

@@ -60,11 +60,11 @@ public class LogPanelScene : MonoBehaviour {
 
 			if (MyLog.m_Dirty)
 			{
-				// The dirty flag is cleared even while hidden, so the label catches up only at the
-				// next log write after the panel is shown again.
-				MyLog.m_Dirty = false;
+				// The dirty flag is cleared only when the label is written, so entries written
+				// while hidden show as soon as the panel is shown again.
 				if (null != m_LogLabel && m_Camera.active)
                 		{
+                    			MyLog.m_Dirty = false;
                     			m_LogLabel.text = MyLog.myLog;
 				}
 			}

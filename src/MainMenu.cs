@@ -576,9 +576,9 @@ public class MainMenu : MonoBehaviour
                 FadeIn fade = go.AddComponent<FadeIn>();
                 if (type == MenuType.Debug)
                 {
-                    // In Debug mode this gives 0.1 for the first button, 0 for the second and
-                    // negative values after that.
-                    fade.duration = 0.1f * (1 - a);
+                    // In Debug mode the stagger runs the other way: with 4 buttons 0.4, 0.3, 0.2
+                    // and 0.1 seconds.
+                    fade.duration = 0.1f * (buttons.Count - a);
                 }
                 else if (type == MenuType.Normal)
                 {

@@ -47,9 +47,9 @@ public class MainMenuUIStick : MonoBehaviour
         else
         {
             Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(uiComponent.gameObject.transform);
-            // Uses the half-extents scaled by the local scale, so panelSize is half the visible
-            // width and height.
-            panelSize = new Vector2(bounds.extents.x * (uiComponent.gameObject.transform).localScale.x, bounds.extents.y * (uiComponent.gameObject.transform).localScale.y);
+            // Uses the full size scaled by the local scale, so panelSize is the visible width and
+            // height; GetContentPosition halves it.
+            panelSize = new Vector2(bounds.size.x * (uiComponent.gameObject.transform).localScale.x, bounds.size.y * (uiComponent.gameObject.transform).localScale.y);
         }
     }
 
@@ -116,7 +116,8 @@ public class MainMenuUIStick : MonoBehaviour
                 }
 
                 stickTo.x = container.localPosition.x + padding.left;
-                stickTo.y = container.localPosition.y + padding.top;
+                // y is an inset measured downward, so the container's upward y is negated.
+                stickTo.y = -container.localPosition.y + padding.top;
                 stickTo.width = container.localScale.x - padding.horizontal;
                 stickTo.height = container.localScale.y - padding.vertical;
             }
@@ -448,7 +449,7 @@ public class MainMenuUIStick : MonoBehaviour
 
             case UIAnchor.Side.Top:
             case UIAnchor.Side.Bottom:
-                contentPosition.x = stickTo.x - (stickTo.width / 2) + (contentSize.x / 2) + panelCenter.x;
+                contentPosition.x = 0 + panelCenter.x;
                 break;
 
             case UIAnchor.Side.TopRight:

@@ -106,6 +106,7 @@ public class ScreenShot : MonoBehaviour {
 		SSTex.Apply();
 
 		byte[] Bytes = SSTex.EncodeToPNG();
+		Destroy(SSTex);
 
 		File.WriteAllBytes(filePath, Bytes);
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Plays a local video when tapped, or every frame while AutoPlay is set.
+/// Plays a local video when tapped, or once while AutoPlay is set and the AR camera is on.
 /// </summary>
 public class TouchToPlayFullscreenVideo : MonoBehaviour {
 
@@ -45,10 +45,10 @@ public class TouchToPlayFullscreenVideo : MonoBehaviour {
             bQCarActive = objQCar.active;
         }
 #endregion
-        // This runs every frame, without any touch or camera check, for as long as AutoPlay stays
-        // true.
-        if (AutoPlay) //autplay breaks if put into the first touch check
+        // Runs without any touch check, once: AutoPlay is cleared when the video is asked for.
+        if (AutoPlay && bQCarActive && !string.IsNullOrEmpty(VideoFile)) //autplay breaks if put into the first touch check
         {
+            AutoPlay = false;
 			GaldarixUtils.PlayLocalVideo(VideoFile, HideControls);
         }
 
@@ -82,13 +82,15 @@ public class TouchToPlayFullscreenVideo : MonoBehaviour {
         //reset touch on no touch to prevent double touch      
         if (Input.touchCount == 0)
         {
-            // The reset needs the screen to be free of touches for a combined 0.2 seconds, which
+            // The reset needs the screen to be free of touches for 0.2 seconds in a row, which
             // filters out brief lifts during one tap.
             TouchResetTime += Time.deltaTime;
         }
+        else
+        {
+            TouchResetTime = 0f;
+        }
 
-        // The timer is never cleared while a finger is down, so short gaps add up across separate
-        // touches.
         if (TouchResetTime >= 0.2f)
         {
             Touched = false;

@@ -34,10 +34,10 @@ public class UIStick : MonoBehaviour
 			}
 			else 
 			{
-				// A plain container offsets by its localPosition. y is added as a downward inset
-				// and later negated.
+				// A plain container offsets by its localPosition. y is negated into a downward
+				// inset, which is negated back later.
 				bounds.x = container.localPosition.x + padding.left;
-				bounds.y = container.localPosition.y + padding.top;
+				bounds.y = -container.localPosition.y + padding.top;
 				bounds.width = container.localScale.x - padding.horizontal;
 				bounds.height = container.localScale.y - padding.vertical;
 			}
@@ -116,15 +116,15 @@ public class UIStick : MonoBehaviour
 				contentPos.x = stickTo.x;
 				break;
 			case UIAnchor.Side.Top:
-				// The centered x is measured from 0 and ignores stickTo.x; width 400 and content
-				// 100 give 150.
-				contentPos.x = .5f * (stickTo.width - contentSize.x);
+				// The centered x is measured from stickTo.x; x 10, width 400 and content 100 give
+				// 160.
+				contentPos.x = stickTo.x + .5f * (stickTo.width - contentSize.x);
 				break;
 			case UIAnchor.Side.Bottom:
-				contentPos.x = .5f * (stickTo.width - contentSize.x);
+				contentPos.x = stickTo.x + .5f * (stickTo.width - contentSize.x);
 				break;
 			case UIAnchor.Side.Center:
-				contentPos.x = .5f * (stickTo.width - contentSize.x);
+				contentPos.x = stickTo.x + .5f * (stickTo.width - contentSize.x);
 				break;
 			case UIAnchor.Side.TopRight:
 				contentPos.x = stickTo.x + stickTo.width - contentSize.x;
@@ -153,13 +153,13 @@ public class UIStick : MonoBehaviour
 				contentPos.y = -stickTo.y;
 				break;
 			case UIAnchor.Side.Left:
-				contentPos.y = -.5f * (stickTo.height - contentSize.y);
+				contentPos.y = -(stickTo.y + .5f * (stickTo.height - contentSize.y));
 				break;
 			case UIAnchor.Side.Center:
-				contentPos.y = -.5f * (stickTo.height - contentSize.y);
+				contentPos.y = -(stickTo.y + .5f * (stickTo.height - contentSize.y));
 				break;
 			case UIAnchor.Side.Right:
-				contentPos.y = -.5f * (stickTo.height - contentSize.y);
+				contentPos.y = -(stickTo.y + .5f * (stickTo.height - contentSize.y));
 				break;
 			case UIAnchor.Side.BottomLeft:
 				// Bottom edge: y 10, height 300 and content 50 give -260.

@@ -379,11 +379,13 @@ public class VideoManager : MonoBehaviour {
 					}
 				}
 			} else {
-				// A second finger cancels the tap so a pinch cannot also toggle playback.
+				// A second finger cancels the tap, on or off the video, so a pinch cannot also
+				// toggle playback or close the video.
 				if(tappedVideo && tapToPauseEnabled) {
 					VideoControlSwitcher.OnTapVideo(false);
 					tappedVideo = false;
 				}
+				tappedOutside = false;
 			}
 
 			// two finger pinch gesture for closing and full screen resize video. If the exit button is set to visible 
@@ -539,6 +541,8 @@ public class VideoManager : MonoBehaviour {
 		readyToPlay = false;
 		withAR = false;
 
+		// Another video starts from 0; only a reload of the same video seeks back to its pause.
+		if(videoFilePath != newPath) pausedPosition = 0.0f;
 		videoFilePath = newPath;
 		if(newFullPath == null) {
 			fullscreenPath = videoFilePath;
@@ -938,6 +942,7 @@ public class VideoManager : MonoBehaviour {
 		isLost = false;
 		withAR = true;
 		loopVideo = loop;
+		if(videoFilePath != videoPath) pausedPosition = 0.0f;
 		videoFilePath = videoPath;
 		
 		UnregisterEvents();
@@ -1039,11 +1044,11 @@ public class VideoManager : MonoBehaviour {
 		// video.
 		UnregisterEvents();
 
+		// Looping is off unless the end option is replay, also after a looping video.
+		loopVideo = false;
+
 		// onVideoEnded is an option that can be used to customize the end of video user experience.
 		if(!string.IsNullOrEmpty(onVideoEnded)) {
-			// Any given end option turns looping off unless it is replay.
-			loopVideo = false;
-			
 			if(onVideoEnded.Equals(END_OPTION_REPLAY)) {
 
 				// will loop the video.

@@ -61,7 +61,7 @@ public class AppUiTests : EngineTest
 		Assert.Equal(new[] { true }, drawn);
 
 		string closed = "";
-		GaldarixUtils.Alert("one", "", () => { closed += "1"; GaldarixUtils.Alert("two", "Next", null); });
+		GaldarixUtils.Alert("one", "", () => { closed += "1"; GaldarixUtils.Alert("two", "Next", () => closed += "2"); });
 		GaldarixUtils.Alert("dropped", "X", () => closed += "x");
 		Assert.Equal("Alert", EtceteraAndroid.AlertTitle);
 		Assert.Equal("one", EtceteraAndroid.AlertMessage);
@@ -70,7 +70,7 @@ public class AppUiTests : EngineTest
 		Assert.True(GaldarixUtils.InsideAlert());
 		EtceteraAndroid.PressAlertButton();
 		Assert.False(GaldarixUtils.InsideAlert());
-		Assert.Equal("1", closed);
+		Assert.Equal("12", closed);
 	}
 
 	// The progress ring as the scene holds it: two half rings and a percent text, hidden at zero scale.
@@ -255,7 +255,7 @@ public class AppUiTests : EngineTest
 	}
 
 	// A menu on a panel that sticks to a side of a 16 x 10 unit screen, seen from 10 units (48 px a unit).
-	static MainMenu DropMenu()
+	static MainMenu DropMenu(bool onPanel = false)
 	{
 		GameObject cam = Make("UICamera", typeof(Camera), typeof(UICamera));
 		cam.camera.fieldOfView = 53.13f;
@@ -266,6 +266,12 @@ public class AppUiTests : EngineTest
 		stick.padding = new RectOffset(1, 2, 3, 4);
 		stick.targetResolution = new Vector2(16, 10);
 		GameObject open = Child(panel, "Open", typeof(BoxCollider));
+		if (onPanel) {
+			panel.AddComponent<UIPanel>();
+			stick.ObjectwithUIScript = open.transform;
+			open.AddComponent<UISprite>();
+			open.transform.localScale = new Vector3(2, 2, 1);
+		}
 		GameObject button = Make("Button", typeof(TweenPosition));
 		button.GetComponent<TweenPosition>().enabled = false;
 		MainMenu m = open.AddComponent<MainMenu>();
@@ -323,5 +329,13 @@ public class AppUiTests : EngineTest
 		Assert.Equal(new[] { 2, 1, 3, 4 }, new[] { stick.padding.left, stick.padding.right, stick.padding.top, stick.padding.bottom });
 		Assert.Equal(MainMenu.EMenuAnimationType.EMenuAnimation_Slip, m.GetAnimationType());
 		Assert.Equal(-1.5f, tween.to.y, 3);
+	}
+
+	// On a panel of its own the 2 x 2 menu stands in the padded bottom right corner by half its size.
+	[Fact]
+	public void AMenuOnItsOwnPanelStandsInItsCornerByHalfItsSize()
+	{
+		MainMenu m = DropMenu(true);
+		Assert.Equal(new Vector3(6.5f, -3.5f, 0).ToString(), m.panelObject.transform.localPosition.ToString());
 	}
 }

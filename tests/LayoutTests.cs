@@ -63,7 +63,7 @@ public class LayoutTests : EngineTest
 	}
 
 	[Fact]
-	public void UIStickSidesCentreFromZeroAndKeepTheFreeAxis()
+	public void UIStickSidesCentreInTheirPaddedBoundsAndKeepTheFreeAxis()
 	{
 		GameObject tl = Stick(UIAnchor.Side.TopLeft, false), top = Stick(UIAnchor.Side.Top, false),
 			right = Stick(UIAnchor.Side.Right, false), bl = Stick(UIAnchor.Side.BottomLeft, false),
@@ -73,7 +73,7 @@ public class LayoutTests : EngineTest
 		Near(7, -30, top.transform.localPosition);
 		Near(680, 9, right.transform.localPosition);
 		Near(10, -390, bl.transform.localPosition);
-		Near(335, -180, centre.transform.localPosition);
+		Near(345, -210, centre.transform.localPosition);
 	}
 
 	[Fact]
@@ -91,7 +91,7 @@ public class LayoutTests : EngineTest
 		grow.GetComponent<UIStick>().alterSizeInsteadOfPosition = true;
 		UIPanel own = Clip(grow, 100, 50);
 		Step();
-		Near(185, -116, inBox.transform.localPosition);
+		Near(185, -104, inBox.transform.localPosition);
 		Near(280, -210, inPanel.transform.localPosition);
 		Near(7, 9, inOpen.transform.localPosition);
 		Assert.True(Warned("Container UIPanel has no clipping set. UIStick"));
@@ -336,6 +336,11 @@ public class LayoutTests : EngineTest
 		EngineHost.ScreenWidth = 768; EngineHost.ScreenHeight = 1024;
 		Step();
 		Assert.Equal("instructions_1536x2048", t.material.mainTexture.name);
+		// A 4 x 3 image on an unrecognized screen stretches the start scale once, not every frame.
+		((Texture2D)Resources.Load("instructions/instructions_2048X1536")).LoadImage(new Texture2D(4, 3).EncodeToPNG());
+		t = Instruction(1000, 740);
+		Step(3);
+		Assert.Equal(new Vector3(1, 4 / 3f, 1).ToString(), t.transform.localScale.ToString());
 	}
 
 	[Fact]

@@ -209,6 +209,11 @@ public class ScriptTests : SceneTest
 		TapOn(v);
 		Assert.Equal(new[] { "/sdcard/clip.mp4" }, EngineHost.Movies);
 		Assert.False(cam.active);
+		// AutoPlay asks for its video once.
+		cam.active = true;
+		v.GetComponent<TouchToPlayFullscreenVideo>().AutoPlay = true;
+		Step(5);
+		Assert.Equal(2, EngineHost.Movies.Count);
 	}
 
 	[Fact]

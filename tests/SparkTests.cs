@@ -396,6 +396,27 @@ public class SparkTests : EngineTest
 		Assert.Equal(Cached("video1"), EngineHost.Movies[0]);
 	}
 
+	// A looping video closed by its exit button, then one with no end option: a pinch keeps it, its end closes it.
+	[Fact]
+	public void AfterALoopingVideoClosedByItsExitTheNextVideoKeepsThroughAPinchAndClosesAtItsEnd()
+	{
+		QCARHost.VideoLength = 1f;
+		Serve("page1", Page("page1", Spark(50, Video(",'onVideoEnded':'replay'"), ",'isExitButtonVisible':true")),
+			"page2", Page("page2", Spark(50, Video(""))));
+		Open("page1", 1);
+		Tap(400, 240);
+		Assert.True(Plays());
+		Vector3 at = Camera.main.WorldToScreenPoint(GameObject.Find("MenuPlane").GetComponent<VideoControlSwitcher>().buttonExit.position);
+		Tap(at.x, at.y);
+		Assert.False(SparkMgr.m_InsideExperience);
+		See("page2", 1);
+		Tap(400, 240);
+		Assert.True(Plays());
+		Pinch(300, 290);
+		Assert.True(SparkMgr.m_InsideExperience);
+		Assert.True(StepUntil(() => !SparkMgr.m_InsideExperience, 60));
+	}
+
 	// job 9: links
 	[Fact]
 	public void ALinkShowsTheWebViewWithTheCameraOffAndClosingItBringsBothBack()
