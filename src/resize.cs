@@ -13,6 +13,10 @@ public class Resize
         int step_y = height_in / divisor_h;
         int block_w = width_out / divisor_w;
         int block_h = height_out / divisor_h;
+        // Each of a tile's block_w by block_h windows spans this many pixels, so the last one
+        // ends at the tile's edge (2 by 2 when halving).
+        int window_w = step_x - block_w + 1;
+        int window_h = step_y - block_h + 1;
         
         // The output is one byte per pixel, row-major, width_out * height_out long.
         image_out = new byte[width_out * height_out];
@@ -25,16 +29,16 @@ public class Resize
                     for (i = 0; i < block_w; i++) {
                         padding_value = 0;
                         // Averages a window of input pixels starting at offset (i, j) inside the
-                        // current input tile, sized so the last window ends at the tile's edge.
-                        for (int k = j; k < step_y - block_h + 1 + j; k++) {
-                            for (int l = i; l < step_x - block_w + 1 + i; l++) {
+                        // current input tile.
+                        for (int k = j; k < window_h + j; k++) {
+                            for (int l = i; l < window_w + i; l++) {
                                 padding_value += image[(y + k) * width_in + (x + l)];
                             }
                         }
 
                         // Integer division truncates, so the average rounds down and always fits
                         // in a byte.
-                        padding_value = padding_value / ((step_x - block_w + 1) * (step_y - block_h + 1));
+                        padding_value = padding_value / (window_w * window_h);
 
                         image_out[(idx_block + j) * width_out + idx_line + i] = (byte)padding_value;
                     }
