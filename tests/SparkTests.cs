@@ -56,6 +56,17 @@ public class SparkTests : EngineTest
 
 	static string Cached(string id) => Path.Combine(EngineHost.TemporaryCachePath, "pkgs", "pkg_demo", id);
 
+	// A tap on the seen page's AR spark places its model; the camera then loses the page and the model hides.
+	static GameObject LaunchModelAndLose()
+	{
+		Tap(400, 240);
+		Assert.True(StepUntil(() => GameObject.Find("DemoModel(Clone)") != null));
+		GameObject model = GameObject.Find("DemoModel(Clone)");
+		QCARHost.Lose();
+		Assert.True(StepUntil(() => !model.active));
+		return model;
+	}
+
 	static void Near(Vector3 want, Vector3 got) => Assert.True(Vector3.Distance(want, got) < 0.01f, want + " != " + got);
 
 	static bool Plays() => StepUntil(() => VideoManager.Instance.CurrentState == State.PLAYING);
@@ -239,11 +250,7 @@ public class SparkTests : EngineTest
 		Assert.Empty(GameObject.Find("ARExperienceMgr").GetComponent<ARExperienceMgr>().m_ExperienceCache);
 		Assert.Null(GameObject.Find("DemoModel(Clone)"));
 		See("page3", 1);
-		Tap(400, 240);
-		Assert.True(StepUntil(() => GameObject.Find("DemoModel(Clone)") != null));
-		GameObject model = GameObject.Find("DemoModel(Clone)");
-		QCARHost.Lose();
-		Assert.True(StepUntil(() => !model.active));
+		GameObject model = LaunchModelAndLose();
 		Assert.True(model != null);
 		See("page3", 1);
 		Tap(400, 240);
@@ -257,11 +264,7 @@ public class SparkTests : EngineTest
 	{
 		UseServer();
 		Open("page3", 1);
-		Tap(400, 240);
-		Assert.True(StepUntil(() => GameObject.Find("DemoModel(Clone)") != null));
-		GameObject model = GameObject.Find("DemoModel(Clone)");
-		QCARHost.Lose();
-		Assert.True(StepUntil(() => !model.active));
+		GameObject model = LaunchModelAndLose();
 		TargetPackageMgr mgr = (TargetPackageMgr)TargetMgr.GetInstance();
 		Assert.True(mgr.LoadPackageFromCacheOrDownload("demo", true, true));
 		Assert.True(StepUntil(() => model == null && !mgr.PackageDownloadInProgress()));
