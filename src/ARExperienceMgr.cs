@@ -623,17 +623,17 @@ public class ARExperienceMgr : MonoBehaviour
         if (null != currentExperienceJsonInfo && null != currentExperienceJsonInfo.content)
         {
             targetObject.transform.localEulerAngles = new Vector3(
-                targetObject.transform.localEulerAngles.x + (float)currentExperienceJsonInfo.content.a_rotation,
-                targetObject.transform.localEulerAngles.y + (float)currentExperienceJsonInfo.content.b_rotation,
-                targetObject.transform.localEulerAngles.z + (float)currentExperienceJsonInfo.content.c_rotation);
+                targetObject.transform.localEulerAngles.x + currentExperienceJsonInfo.content.a_rotation,
+                targetObject.transform.localEulerAngles.y + currentExperienceJsonInfo.content.b_rotation,
+                targetObject.transform.localEulerAngles.z + currentExperienceJsonInfo.content.c_rotation);
             targetObject.transform.localPosition = new Vector3(
-                targetObject.transform.localPosition.x + (float)currentExperienceJsonInfo.content.x_position,
-                targetObject.transform.localPosition.y + (float)currentExperienceJsonInfo.content.y_position,
-                targetObject.transform.localPosition.z + (float)currentExperienceJsonInfo.content.z_position);
+                targetObject.transform.localPosition.x + currentExperienceJsonInfo.content.x_position,
+                targetObject.transform.localPosition.y + currentExperienceJsonInfo.content.y_position,
+                targetObject.transform.localPosition.z + currentExperienceJsonInfo.content.z_position);
             targetObject.transform.localScale = new Vector3(
-                targetObject.transform.localScale.x * (float)currentExperienceJsonInfo.content.x_scale,
-                targetObject.transform.localScale.y * (float)currentExperienceJsonInfo.content.y_scale,
-                targetObject.transform.localScale.z * (float)currentExperienceJsonInfo.content.z_scale);
+                targetObject.transform.localScale.x * currentExperienceJsonInfo.content.x_scale,
+                targetObject.transform.localScale.y * currentExperienceJsonInfo.content.y_scale,
+                targetObject.transform.localScale.z * currentExperienceJsonInfo.content.z_scale);
         }
     }
 }

@@ -713,13 +713,13 @@ public class SparkMgr : MonoBehaviour
 	{
 		// Converts a 0-100 percentage into a target-centred coordinate. With width 0.5, 0% gives
 		// -0.25, 50% gives 0 and 100% gives 0.25, before scaleFixup is applied.
-		float camX = ( ( (float)( pct * 0.01f * m_TargetSize.x ) ) - 0.5f * m_TargetSize.x ) * scaleFixup;
+		float camX = ( ( pct * 0.01f * m_TargetSize.x ) - 0.5f * m_TargetSize.x ) * scaleFixup;
 		return camX;
 	}
 
 	private float PctToImageY( float pct, float scaleFixup )
 	{
-		float camY = ( ( (float)( pct * 0.01f * m_TargetSize.y ) ) - 0.5f * m_TargetSize.y ) * scaleFixup;
+		float camY = ( ( pct * 0.01f * m_TargetSize.y ) - 0.5f * m_TargetSize.y ) * scaleFixup;
 		// Y is negated because the percentage counts down the page while the target's local axis
 		// runs the other way: 0% maps to +height/2.
 		return -camY;
