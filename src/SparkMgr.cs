@@ -1082,16 +1082,13 @@ public class SparkMgr : MonoBehaviour
 	private IEnumerator PreloadARVideosThenLaunchARExperience( IRFileDesc ARFileDesc )
 	{
 		m_PendingARExperience = ARFileDesc;
-		IRFileDesc fileDesc;
 		// The values are copied into an array first because a new target clears m_ARVideos while
 		// this coroutine is suspended, which would break a live enumeration.
 		IRFileDesc[] vids = new IRFileDesc[m_ARVideos.Count];
 		m_ARVideos.Values.CopyTo( vids, 0 );
-		foreach( IRFileDesc fdesc in vids )
+		foreach( IRFileDesc fileDesc in vids )
 		{
 			m_FileRequest.Reset();
-
-			fileDesc = fdesc;
 
 			GaldarixAnalytics.Instance.LogEvent("video_download", new Dictionary<string, string>{{"file_id", fileDesc.file_id},{"file_size", fileDesc.m_FileSize.ToString()},},true);
 			yield return StartCoroutine( FileCacheMgr.GetCachedFilePath( m_FileRequest, fileDesc, "Downloading Video" ) );
