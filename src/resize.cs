@@ -21,26 +21,26 @@ public class Resize
         // The output is one byte per pixel, row-major, width_out * height_out long.
         image_out = new byte[width_out * height_out];
         int x, y, idx_line = 0, idx_block = 0;
-        int i, j, value, padding_value;
+        int i, j, value, window_sum;
 
         for (y = 0; y < height_in; y += step_y) {
             for (x = 0; x < width_in; x += step_x) {
                 for (j = 0; j < block_h; j++) {
                     for (i = 0; i < block_w; i++) {
-                        padding_value = 0;
+                        window_sum = 0;
                         // Averages a window of input pixels starting at offset (i, j) inside the
                         // current input tile.
                         for (int k = j; k < window_h + j; k++) {
                             for (int l = i; l < window_w + i; l++) {
-                                padding_value += image[(y + k) * width_in + (x + l)];
+                                window_sum += image[(y + k) * width_in + (x + l)];
                             }
                         }
 
                         // Integer division truncates, so the average rounds down and always fits
                         // in a byte.
-                        padding_value = padding_value / (window_w * window_h);
+                        window_sum = window_sum / (window_w * window_h);
 
-                        image_out[(idx_block + j) * width_out + idx_line + i] = (byte)padding_value;
+                        image_out[(idx_block + j) * width_out + idx_line + i] = (byte)window_sum;
                     }
                 }
 
