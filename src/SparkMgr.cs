@@ -713,13 +713,13 @@ public class SparkMgr : MonoBehaviour
 	{
 		// Converts a 0-100 percentage into a target-centred coordinate. With width 0.5, 0% gives
 		// -0.25, 50% gives 0 and 100% gives 0.25, before scaleFixup is applied.
-		float camX = ( ( (float)( pct * 0.01f * m_TargetSize.x ) ) - 0.5f * m_TargetSize.x ) * scaleFixup;
+		float camX = ( ( pct * 0.01f * m_TargetSize.x ) - 0.5f * m_TargetSize.x ) * scaleFixup;
 		return camX;
 	}
 
 	private float PctToImageY( float pct, float scaleFixup )
 	{
-		float camY = ( ( (float)( pct * 0.01f * m_TargetSize.y ) ) - 0.5f * m_TargetSize.y ) * scaleFixup;
+		float camY = ( ( pct * 0.01f * m_TargetSize.y ) - 0.5f * m_TargetSize.y ) * scaleFixup;
 		// Y is negated because the percentage counts down the page while the target's local axis
 		// runs the other way: 0% maps to +height/2.
 		return -camY;
@@ -1082,16 +1082,13 @@ public class SparkMgr : MonoBehaviour
 	private IEnumerator PreloadARVideosThenLaunchARExperience( IRFileDesc ARFileDesc )
 	{
 		m_PendingARExperience = ARFileDesc;
-		IRFileDesc fileDesc;
 		// The values are copied into an array first because a new target clears m_ARVideos while
 		// this coroutine is suspended, which would break a live enumeration.
 		IRFileDesc[] vids = new IRFileDesc[m_ARVideos.Count];
 		m_ARVideos.Values.CopyTo( vids, 0 );
-		foreach( IRFileDesc fdesc in vids )
+		foreach( IRFileDesc fileDesc in vids )
 		{
 			m_FileRequest.Reset();
-
-			fileDesc = fdesc;
 
 			GaldarixAnalytics.Instance.LogEvent("video_download", new Dictionary<string, string>{{"file_id", fileDesc.file_id},{"file_size", fileDesc.m_FileSize.ToString()},},true);
 			yield return StartCoroutine( FileCacheMgr.GetCachedFilePath( m_FileRequest, fileDesc, "Downloading Video" ) );
