@@ -62,7 +62,7 @@ public class ELBENEX2nd : MonoBehaviour {
     public void RenderObjectAndChildren(bool onoff)
     {
         if (onoff == true)
-        { ring.transform.position = new Vector3(startPosition.x,(float)8.0,startPosition.z); }
+        { ring.transform.position = new Vector3(startPosition.x,8f,startPosition.z); }
         else
         {
             ring.transform.position = startPosition;

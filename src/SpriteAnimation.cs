@@ -23,7 +23,7 @@ public class SpriteAnimation : MonoBehaviour {
 		
 		float uIndex = index % uvAnimationTileX;
 		// Whole division, so the row offset steps from row to row.
-		float vIndex = (float)(index / uvAnimationTileX);
+		float vIndex = index / uvAnimationTileX;
 		
 		// V is flipped so the first frame is the top-left tile.
 		Vector2 offset = new Vector2 (uIndex * size.x, (1.0f - size.y) - (vIndex * size.y));
