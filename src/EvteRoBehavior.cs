@@ -76,10 +76,10 @@ public class EvteRoBehavior : MonoBehaviour {
 			}
 		
 			// Reads the second finger only.
-			Touch touchZero = Input.GetTouch(1);
+			Touch touchOne = Input.GetTouch(1);
 
 			//explore prop immediately upon swipe
-			if (touchZero.deltaPosition.x > 0)	{
+			if (touchOne.deltaPosition.x > 0)	{
 				// Touched stays true until all fingers lift, so one swipe moves only one step.
 				Touched = true;
 				PrevState = ExpState;
@@ -88,7 +88,7 @@ public class EvteRoBehavior : MonoBehaviour {
 				Debug.Log("ExpState = " + ExpState);
 
 			//swipe down to go back
-			} else if (touchZero.deltaPosition.y < 0) {
+			} else if (touchOne.deltaPosition.y < 0) {
 				Touched = true;
 				PrevState = ExpState;
 				ExpState = ExpState - 1;
