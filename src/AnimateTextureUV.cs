@@ -30,10 +30,10 @@ public class AnimateTextureUV : MonoBehaviour
             // slow the animation. Example: at 3.0 s and 10 fps, frame 30 wraps to 6, giving an x
             // offset of 6/24 = 0.25.
             float currIndex = (int)(Time.time * framesPerSecond) % (uvAnimationTileX * uvAnimationTileY); //%   % is used to calculate remaindr (to loop it when its over).
-            float index = currIndex % uvAnimationTileX;
-            float index2 = (int)(currIndex / uvAnimationTileX);
+            float column = currIndex % uvAnimationTileX;
+            float row = (int)(currIndex / uvAnimationTileX);
             // V starts at the bottom, so 1 - scale.y is the top row.
-            Vector2 offset = new Vector2(index * scale.x, 1.0f - scale.y - index2 * scale.y);
+            Vector2 offset = new Vector2(column * scale.x, 1.0f - scale.y - row * scale.y);
             renderer.material.SetTextureOffset("_MainTex", offset);
             renderer.material.SetTextureScale("_MainTex", scale);
         }
