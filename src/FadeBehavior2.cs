@@ -101,12 +101,12 @@ public class FadeBehavior2 : MonoBehaviour {
 		if(!fromPaused)
 		{
 			myMaterial.color = origColor;
-			// A resume is given a fade time of 0, so it appears at once.
 			StartCoroutine (Fade (fadeUp,fadeTime));
 		}
 		else
 		{
 			myMaterial.color = origColor;
+			// A resume is given a fade time of 0, so it appears at once.
 			StartCoroutine (Fade(fadeUp,0f));
 		}
 	}
