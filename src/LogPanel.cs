@@ -97,10 +97,10 @@ public class LogPanel : MonoBehaviour
 			// The clip centre is at half the width and a quarter of the height down, and the clip
 			// area is full width and half height; for an 800x600 container that gives centre (400,
 			// -150) and size 800x300.
-			range[0] = (float)containerWidth/2;
-			range[2] = (float)containerWidth;
-			range[1] = (float)-containerHeight/4;
-			range[3] = (float)containerHeight/2f;
+			range[0] = containerWidth/2;
+			range[2] = containerWidth;
+			range[1] = -containerHeight/4;
+			range[3] = containerHeight/2f;
 			panel.clipRange = range;
 		}
 	}

@@ -480,12 +480,12 @@ public class MainMenu : MonoBehaviour
                             case ScreenOrientation.LandscapeLeft:
                                 (anim as TweenPosition).to.x = 0;
                                 (anim as TweenPosition).to.y = currentY;
-                                (anim as TweenPosition).to.z = (float)buttonstarts[i].z;
+                                (anim as TweenPosition).to.z = buttonstarts[i].z;
                                 break;
                             case ScreenOrientation.Portrait:
                                 (anim as TweenPosition).to.x = 0;
                                 (anim as TweenPosition).to.y = currentY;
-                                (anim as TweenPosition).to.z = (float)buttonstarts[i].z;
+                                (anim as TweenPosition).to.z = buttonstarts[i].z;
 
                                 break;
                         }

@@ -61,7 +61,7 @@ public class UIStick : MonoBehaviour
 		}
 		else
 		{
-			contentPosition = GetContentPosition(bounds, (Vector2)transform.localScale, side);
+			contentPosition = GetContentPosition(bounds, transform.localScale, side);
 		}
 		
 
