@@ -639,12 +639,12 @@ public class MainMenu : MonoBehaviour
     /// Fades the spinner in or out and enables or disables input on the main button and on every
     /// active option button.
     /// </summary>
-    public void ToogleBusyState(bool boolean)
+    public void ToogleBusyState(bool busy)
     {
         if (type == MenuType.Debug)
             return;
 
-        if (boolean)
+        if (busy)
         {
             // FadeOut is added when showing the spinner and FadeIn when hiding it, matching the
             // pairing used for opening and closing the buttons.
@@ -656,13 +656,13 @@ public class MainMenu : MonoBehaviour
             FadeIn fade = busySprite.AddComponent<FadeIn>();
             fade.duration = 0.6f;
         }
-        isBusy = boolean;
+        isBusy = busy;
 
         // These components must be present on this object; GetComponent returns null if one is
         // absent and the line then throws.
-        GetComponent<UIButtonScale>().enabled = !boolean;
-        GetComponent<UIButtonOffset>().enabled = !boolean;
-        GetComponent<UIButtonSound>().enabled = !boolean;
+        GetComponent<UIButtonScale>().enabled = !busy;
+        GetComponent<UIButtonOffset>().enabled = !busy;
+        GetComponent<UIButtonSound>().enabled = !busy;
 
         foreach(GameObject go in buttons)
         {
@@ -670,18 +670,18 @@ public class MainMenu : MonoBehaviour
             // objects and would return null.
             if (go.active)
             {
-                go.GetComponentInChildren<UIButtonScale>().enabled = !boolean;
-                go.GetComponentInChildren<UIButtonOffset>().enabled = !boolean;
-                go.GetComponentInChildren<UIButtonSound>().enabled = !boolean;
+                go.GetComponentInChildren<UIButtonScale>().enabled = !busy;
+                go.GetComponentInChildren<UIButtonOffset>().enabled = !busy;
+                go.GetComponentInChildren<UIButtonSound>().enabled = !busy;
 
-                go.GetComponentInChildren<SendBtnClickMsg>().enabled = !boolean;
+                go.GetComponentInChildren<SendBtnClickMsg>().enabled = !busy;
             }
         }
 
         UIButtonTween[] anims = base.GetComponents<UIButtonTween>();
         foreach(UIButtonTween utween in anims)
         {
-            utween.enabled = !boolean;
+            utween.enabled = !busy;
         }
     }
 }

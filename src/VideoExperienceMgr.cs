@@ -41,12 +41,12 @@ public class VideoExperienceMgr : MonoBehaviour
 			MyLog.Log("VideoExperienceMgr.StartVideoExperience(): xfrm is null, will ignore start request");
 			return false;
 		}
-		VideoManager v = VideoManager.Instance;
-		if (null == v) {
+		VideoManager videoManager = VideoManager.Instance;
+		if (null == videoManager) {
 			MyLog.Log("VideoExperienceMgr.StartVideoExperience(): VideoManager is null, will ignore start request");
 			return false;
 		}
-		if (!v.enabled) {
+		if (!videoManager.enabled) {
 			MyLog.Log("VideoExperienceMgr.StartVideoExperience(): VideoManager is not enabled, will ignore start request");
 			return false;
 		}
