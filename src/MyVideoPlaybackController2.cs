@@ -50,16 +50,16 @@ public class MyVideoPlaybackController2 : MonoBehaviour
         // pausing.
         vids = (MyVideoPlaybackBehavior2[]) FindObjectsOfType(typeof(MyVideoPlaybackBehavior2));
         
-        string iPhoneModel = SystemInfo.deviceModel;
+        string deviceModel = SystemInfo.deviceModel;
         string osType = SystemInfo.operatingSystem;
         
         if( osType.Contains("Android")){
-            Debug.Log("  Android device model:  "+iPhoneModel);
+            Debug.Log("  Android device model:  "+deviceModel);
             
             // These matches force fullscreen; every other Android version plays on texture.
             if(osType.Contains("Android OS 2")
-               || iPhoneModel.Contains("nexus") || iPhoneModel.Contains("Nexus")
-               || iPhoneModel.Contains("GT-P3113")){
+               || deviceModel.Contains("nexus") || deviceModel.Contains("Nexus")
+               || deviceModel.Contains("GT-P3113")){
                 // android 2
                 playableOnTexture = false;
             }else{
