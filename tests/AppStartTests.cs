@@ -29,7 +29,7 @@ public class AppStartTests : EngineTest
 		foreach (string f in Directory.GetFiles(Path.Combine(m_OwnDir, "packages", "demo"))) File.SetLastWriteTimeUtc(f, t);
 	}
 
-	// job 1: app start
+	// app start
 	[Fact]
 	public void FirstRunPlaysTheInstructionsOnceAndTheResumeLoadsTheOverlays()
 	{
@@ -68,7 +68,7 @@ public class AppStartTests : EngineTest
 		Assert.NotNull(GameObject.Find("LogPanelScene"));
 	}
 
-	// job 2: start package
+	// start package
 	[Fact]
 	public void TheStartPackageIsDownloadedUnzippedStampedAndActivated()
 	{

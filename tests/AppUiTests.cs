@@ -16,7 +16,7 @@ public class AppUiTests : EngineTest
 		Step(2);
 	}
 
-	// job 10: alerts and busy indicator
+	// alerts and busy indicator
 	// The start image is in the cache already; the video's download fails.
 	[Fact]
 	public void AFailedVideoDownloadShowsTheBusyDialogThenAnAlertThatHoldsTheSparksUntilOkay()
@@ -88,7 +88,7 @@ public class AppUiTests : EngineTest
 		return l;
 	}
 
-	// job 11: loader progress ring
+	// loader progress ring
 	[Fact]
 	public void TheRingTurnsAHalfPerHalfOfThePercentAndHidesHalfASecondAfter100()
 	{
@@ -138,7 +138,7 @@ public class AppUiTests : EngineTest
 
 	static GameObject LogCamera() => GameObject.Find("LogPanelScene").transform.Find("Camera").gameObject;
 
-	// job 12: log panel
+	// log panel
 	[Fact]
 	public void TheLogPanelLoadedAtStartShowsTheAppLogOverTheCameraImage()
 	{
@@ -199,7 +199,7 @@ public class AppUiTests : EngineTest
 
 	static MainMenu Menu() => GameObject.Find("Button0 (button_open_menu)").GetComponent<MainMenu>();
 
-	// job 13: main menu
+	// main menu
 	[Fact]
 	public void TheMenuOpensAndEachButtonActsThroughTheHandler()
 	{

@@ -52,7 +52,7 @@ public class ExperienceTests : EngineTest
 		return g;
 	}
 
-	// job 16: drone game
+	// drone game
 	[Fact]
 	public void PlayStartsTheGameAndDronesStopAtTheMaximum()
 	{
@@ -150,7 +150,7 @@ public class ExperienceTests : EngineTest
 
 	static string Shown(ClockManager2 m) => string.Concat(m.clockArray.Select(c => c.activeInHierarchy ? "1" : "0"));
 
-	// job 17: clock
+	// clock
 	[Fact]
 	public void TappingTheButtonSwitchesTheClockBehindTheTransition()
 	{
@@ -258,7 +258,7 @@ public class ExperienceTests : EngineTest
 		return "file://" + file;
 	}
 
-	// job 18: athletes
+	// athletes
 	[Fact]
 	public void AimingAtAnAthleteHighlightsItAndATapOpensItsLink()
 	{
@@ -325,7 +325,7 @@ public class ExperienceTests : EngineTest
 	static bool On(GameObject root, string path) => root.transform.Find(path).gameObject.activeInHierarchy;
 	static float X(GameObject root, string item) => root.transform.Find(item).localPosition.x;
 
-	// job 19: product explorer
+	// product explorer
 	[Fact]
 	public void AHeldTapCyclesTheSackBagsAndHidesTheInstructions()
 	{

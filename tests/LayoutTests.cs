@@ -49,7 +49,7 @@ public class LayoutTests : EngineTest
 	static void Near(float x, float y, float z, float w, Vector4 v) { Assert.Equal(new Vector4(x, y, z, w).ToString(), v.ToString()); }
 	static bool Warned(string s) => EngineHost.LogLines.Any(l => l.Contains(s));
 
-	// job 14: UI layout
+	// UI layout
 	[Fact]
 	public void UIStickKeepsAWidgetInTheScreensBottomRightCorner()
 	{
@@ -294,7 +294,7 @@ public class LayoutTests : EngineTest
 		Assert.Equal("English", l.currentLanguage);
 	}
 
-	// job 15: fullscreen instructions
+	// fullscreen instructions
 	[Fact]
 	public void InstructionsShowTheScreensImageAndATapClosesThem()
 	{

@@ -28,7 +28,7 @@ public class MediaTests : SceneTest
 		return b;
 	}
 
-	// job 24: video on a texture
+	// video on a texture
 	[Fact]
 	public void VideoFadesInThenPlaysOnTheTextureToTheEndAndAReplayStartsOver()
 	{
@@ -121,7 +121,7 @@ public class MediaTests : SceneTest
 		Assert.True(OnPauseChecker.appHasBeenUnPaused);
 	}
 
-	// job 25: full-screen stream movie
+	// full-screen stream movie
 	[Fact]
 	public void ClapperTapPlaysTheStreamWithTheArCameraOffMeanwhile()
 	{
@@ -165,7 +165,7 @@ public class MediaTests : SceneTest
 		Assert.False(s.m_PlayingMovie);
 	}
 
-	// job 26: screenshot
+	// screenshot
 	[Fact]
 	public void ScreenshotButtonSavesAScreenPngToTheGallery()
 	{

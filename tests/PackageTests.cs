@@ -43,7 +43,7 @@ public class PackageTests : EngineTest
 		Step();
 	}
 
-	// job 3: target tracking and packages
+	// target tracking and packages
 	[Fact]
 	public void SeeingATargetRaisesAcquiredAndFetchesItsPage()
 	{
@@ -187,7 +187,7 @@ public class PackageTests : EngineTest
 		Assert.True(StepUntil(() => Preferences.Instance.tid == "demo2" && Active()));
 	}
 
-	// job 4: image-recognition scan
+	// image-recognition scan
 	[Fact]
 	public void AScannedPosterSwitchesToItsPackage()
 	{
@@ -248,7 +248,7 @@ public class PackageTests : EngineTest
 		Assert.Equal(new[] { 160, 160, 1, 0 }, new[] { r.calc_gcd(640, 480), r.calc_gcd(480, 640), r.calc_gcd(7, 5), r.calc_gcd(0, 5) });
 	}
 
-	// job 5: cloud recognition mode
+	// cloud recognition mode
 	[Fact]
 	public void ACloudScanTracksTheFoundTargetWithSparksFromItsMetadata()
 	{

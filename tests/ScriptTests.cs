@@ -51,7 +51,7 @@ public abstract class SceneTest : EngineTest
 
 public class ScriptTests : SceneTest
 {
-	// job 20: tap-to-act scripts
+	// tap-to-act scripts
 	[Fact]
 	public void TapAppliesTheListsOnlyOnTheObjectAndWhileTheArCameraIsOn()
 	{
@@ -299,7 +299,7 @@ public class ScriptTests : SceneTest
 		Assert.Equal(0.25f, c.renderer.material.GetFloat("_Progress"), 2);
 	}
 
-	// job 21: gestures
+	// gestures
 	static void Pinch(float from, float to)
 	{
 		float d = (to - from) / 2;
@@ -385,7 +385,7 @@ public class ScriptTests : SceneTest
 		Assert.Equal(350, up.transform.eulerAngles.x, 2);
 	}
 
-	// job 22: slides and sequences
+	// slides and sequences
 	[Fact]
 	public void SlideShowAdvancesOnItsOwnAndArrowsAndSwipesStepIt()
 	{
@@ -488,7 +488,7 @@ public class ScriptTests : SceneTest
 		Near(new Vector2(7f / 24, 0), b.renderer.material.GetTextureOffset("_MainTex"));
 	}
 
-	// job 23: timed scripts
+	// timed scripts
 	[Fact]
 	public void TimedListsAndClipsFireOnceAfterTheirTimeWithTheArCameraOn()
 	{
@@ -557,7 +557,7 @@ public class ScriptTests : SceneTest
 		Assert.False(listed.active);
 	}
 
-	// job 27: multi target
+	// multi target
 	const string MultiXml = "<QCARConfig><Tracking><ImageTarget name=\"front\" size=\"100 80\"/><MultiTarget name=\"box\"><Part name=\"front\"/></MultiTarget></Tracking></QCARConfig>";
 
 	static MultiTargetEnabler Enabler(string xml)
@@ -615,7 +615,7 @@ public class ScriptTests : SceneTest
 		Assert.Equal(0, GameObject.Find("solo").transform.childCount);
 	}
 
-	// job 28: camera focus
+	// camera focus
 	[Fact]
 	public void FocusModeIsSetAtStartAndATouchTriggersAutofocusOutsideExperiences()
 	{
@@ -631,7 +631,7 @@ public class ScriptTests : SceneTest
 		Assert.Contains("Analytics: camera_focus", EngineHost.LogLines);
 	}
 
-	// job 29: small behaviours
+	// small behaviours
 	[Fact]
 	public void FollowersTrackTheirTargetsEveryFrame()
 	{

@@ -71,7 +71,7 @@ public class SparkTests : EngineTest
 
 	static bool Plays() => StepUntil(() => VideoManager.Instance.CurrentState == State.PLAYING);
 
-	// job 6: sparks
+	// sparks
 	[Fact]
 	public void APageGetsItsSparksOnTheTargetTheCentreOneFocusedAndATapLaunchesOne()
 	{
@@ -156,7 +156,7 @@ public class SparkTests : EngineTest
 		Assert.Equal("http://127.0.0.1/v.mp4", EtceteraAndroid.WebViewUrl);
 	}
 
-	// job 7: AR experience
+	// AR experience
 	[Fact]
 	public void AnARSparkDownloadsTheBundleWithTheRingPlacesItOnTheTargetAndCachesTheFile()
 	{
@@ -280,7 +280,7 @@ public class SparkTests : EngineTest
 		Assert.True(StepUntil(() => GameObject.Find("DemoModel(Clone)") != null));
 	}
 
-	// job 8: video on the target
+	// video on the target
 	[Fact]
 	public void AVideoSparkDownloadsItsFilesAndPlaysOnTheTargetFadingInAndATapPausesIt()
 	{
@@ -420,7 +420,7 @@ public class SparkTests : EngineTest
 		Assert.True(StepUntil(() => !SparkMgr.m_InsideExperience, 60));
 	}
 
-	// job 9: links
+	// links
 	[Fact]
 	public void ALinkShowsTheWebViewWithTheCameraOffAndClosingItBringsBothBack()
 	{
