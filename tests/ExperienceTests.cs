@@ -291,7 +291,7 @@ public class ExperienceTests : EngineTest
 	[Fact]
 	public void AMissingLinkListLeavesTheAthletesAlone()
 	{
-		ELBENEXMain m = Athletes("file://" + Path.Combine(EngineHost.PersistentDataPath, "none.txt"), 300);
+		Athletes("file://" + Path.Combine(EngineHost.PersistentDataPath, "none.txt"), 300);
 		Assert.Null(GameObject.Find("Athlete3").GetComponent<ELBENEX2nd>());
 		Tap(400, 240);
 		Assert.Empty(EngineHost.OpenedURLs);
