@@ -113,14 +113,14 @@ public class ContentServer
 			if (pkg == null)
 				return NotFound(ref status, ref type);
 			type = "application/zip";
-			using (MemoryStream ms2 = new MemoryStream()) {
-				using (ZipArchive zip = new ZipArchive(ms2, ZipArchiveMode.Create, true)) {
+			using (MemoryStream zipped = new MemoryStream()) {
+				using (ZipArchive zip = new ZipArchive(zipped, ZipArchiveMode.Create, true)) {
 					foreach (string f in Directory.GetFiles(pkg)) {
 						using (Stream s = zip.CreateEntry(Path.GetFileName(f)).Open())
 							s.Write(File.ReadAllBytes(f));
 					}
 				}
-				return ms2.ToArray();
+				return zipped.ToArray();
 			}
 		case "page_json":
 			string name = req.QueryString["imagename"];
