@@ -210,13 +210,13 @@ public class ContentServer
 			if (h < 0)
 				break;
 			string head = Encoding.UTF8.GetString(rest.Slice(0, h));
-			ReadOnlySpan<byte> part = rest.Slice(h + 4);
+			ReadOnlySpan<byte> part = rest.Slice(h + crlf2.Length);
 			int end = part.IndexOf(boundary);
 			if (end < 0)
 				break;
 			if (head.Contains("name=\"image\"") || head.Contains("name=image"))
 				return part.Slice(0, Math.Max(0, end - 2)).ToArray();
-			i = h + 4 + end;
+			i = h + crlf2.Length + end;
 		}
 		return null;
 	}
