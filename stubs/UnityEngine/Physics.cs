@@ -108,7 +108,7 @@ namespace UnityEngine
 		Mesh m_Mesh;
 		bool m_MeshSet;
 		public Mesh sharedMesh { get => m_MeshSet ? m_Mesh : GetComponent<MeshFilter>()?.sharedMesh; set { m_Mesh = value; m_MeshSet = true; } }
-		internal override Bounds? LocalBox { get { Mesh m = sharedMesh; return m != null && m.vertexCount > 0 ? m.bounds : (Bounds?)null; } }
+		internal override Bounds? LocalBox { get { Mesh m = sharedMesh; return m != null && m.vertexCount > 0 ? m.bounds : null; } }
 	}
 
 	public class Rigidbody : Component
