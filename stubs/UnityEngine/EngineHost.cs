@@ -56,7 +56,7 @@ namespace UnityEngine
 		public static void Pause(bool paused)
 		{
 			foreach (GameObject go in s_Objects.ToArray())
-				foreach (Component c in go.m_Components.ToArray()) if (!c.m_Destroyed) Call(c, "OnApplicationPause", paused, true);
+				foreach (Component c in go.m_Components.ToArray()) if (!c.m_Destroyed) Call(c, "OnApplicationPause", paused);
 		}
 
 		public static void Step(float deltaTime = 1f / 30f)
@@ -72,14 +72,14 @@ namespace UnityEngine
 				if (c.m_Live && !c.m_Started)
 				{
 					c.m_Started = true;
-					if (Call(c, "Start", null, false) is IEnumerator e) ((MonoBehaviour)c).StartCoroutine(e);
+					if (Call(c, "Start", null) is IEnumerator e) ((MonoBehaviour)c).StartCoroutine(e);
 				}
 			Physics.CheckTriggers();
-			foreach (Component c in live) if (c.m_Live && c.m_Started) Call(c, "Update", null, false);
+			foreach (Component c in live) if (c.m_Live && c.m_Started) Call(c, "Update", null);
 			ResumeCoroutines(false);
-			foreach (Component c in Live()) if (c.m_Live && c.m_Started) Call(c, "LateUpdate", null, false);
+			foreach (Component c in Live()) if (c.m_Live && c.m_Started) Call(c, "LateUpdate", null);
 			ResumeCoroutines(true);
-			foreach (Component c in Live()) if (c.m_Live && c.m_Started) Call(c, "OnGUI", null, false);
+			foreach (Component c in Live()) if (c.m_Live && c.m_Started) Call(c, "OnGUI", null);
 			FlushDestroy();
 			if (s_ClearTouches) { Touches.Clear(); s_ClearTouches = false; }
 		}
@@ -141,9 +141,9 @@ namespace UnityEngine
 		static void Kill(Component c)
 		{
 			if (c.m_Destroyed) return;
-			if (c.m_Live) { c.m_Live = false; Call(c, "OnDisable", null, false); }
+			if (c.m_Live) { c.m_Live = false; Call(c, "OnDisable", null); }
 			StopOwned(c);
-			if (c.m_Awoken) Call(c, "OnDestroy", null, false);
+			if (c.m_Awoken) Call(c, "OnDestroy", null);
 			c.m_Destroyed = true;
 		}
 
@@ -153,7 +153,7 @@ namespace UnityEngine
 		{
 			if (c.m_Awoken || c.m_Destroyed) return;
 			c.m_Awoken = true;
-			Call(c, "Awake", null, false);
+			Call(c, "Awake", null);
 			Refresh(c);
 		}
 
@@ -163,7 +163,7 @@ namespace UnityEngine
 			bool want = !c.m_Destroyed && c.m_Awoken && c.IsEnabled && c.m_GameObject.activeInHierarchy;
 			if (want == c.m_Live) return;
 			c.m_Live = want;
-			Call(c, want ? "OnEnable" : "OnDisable", null, false);
+			Call(c, want ? "OnEnable" : "OnDisable", null);
 			if (!want && !c.m_GameObject.activeInHierarchy) StopOwned(c);
 		}
 
@@ -186,11 +186,11 @@ namespace UnityEngine
 			bool any = false;
 			if (!go.activeInHierarchy) return false;
 			foreach (Component c in go.m_Components.ToArray())
-				if (c is MonoBehaviour && !c.m_Destroyed && Messages.Find(c.GetType(), method) != null) { any = true; Call(c, method, value, true); }
+				if (c is MonoBehaviour && !c.m_Destroyed && Messages.Find(c.GetType(), method) != null) { any = true; Call(c, method, value); }
 			return any;
 		}
 
-		internal static object Call(Component c, string method, object arg, bool hasArg)
+		internal static object Call(Component c, string method, object arg)
 		{
 			if (!(c is MonoBehaviour)) return null;
 			MethodInfo m = Messages.Find(c.GetType(), method);
