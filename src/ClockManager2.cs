@@ -10,7 +10,6 @@ public class ClockManager2 : MonoBehaviour {
 	
 	public GameObject             clockParent;
 	public GameObject[]           clockArray;
-	private int                   clockArrayLength                        = 4;
 	private int                   clockRenderersLength;
 	
 	public GameObject             effectsLightsParent;
