@@ -38,9 +38,7 @@ public class Resize
 
                         // Integer division truncates, so the average rounds down and always fits
                         // in a byte.
-                        window_sum = window_sum / (window_w * window_h);
-
-                        image_out[(idx_block + j) * width_out + idx_line + i] = (byte)window_sum;
+                        image_out[(idx_block + j) * width_out + idx_line + i] = (byte)(window_sum / (window_w * window_h));
                     }
                 }
 
